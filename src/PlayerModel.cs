@@ -935,7 +935,7 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 		}
 	}
 
-	public bool CheckEnoughDiamondsShowPanel (int amountNeeded, PurchaseType purchaseType, string itemName)
+	public bool CheckEnoughDiamondsShowPanel (int amountNeeded, PurchaseType purchaseType, string itemName = "")
 	{
 		if (amountNeeded > Diamonds)
 		{

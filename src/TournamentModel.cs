@@ -373,6 +373,9 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 		ServerAPI.TournamentLeaderboard(delegate (ServerResponse result) {
 			if (result.IsSuccess)
 			{
+				// Kept for GetCurrentRank, which reads player_self from it.
+				if (currentTournament != null)
+					currentTournament.cachedTournamentData = result.GetData();
 				if (onSuccess != null)
 					onSuccess(result.GetData());
 			}

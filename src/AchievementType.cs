@@ -1,0 +1,10 @@
+public enum AchievementType
+{
+	CollectGold,
+	ReachStage,
+	PrestigeCount,
+	TotalSkillPoints,
+	FairyCount,
+	EquipmentCollected,
+	ParticipatedTournament
+}

@@ -1,0 +1,9 @@
+public enum ActiveSkillID
+{
+	TapBoost,
+	ShadowClone,
+	CritBoost,
+	HelperBoost,
+	BurstDamage,
+	HandOfMidas
+}

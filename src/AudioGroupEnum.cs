@@ -1,0 +1,5 @@
+public enum AudioGroupEnum
+{
+	SoundEffects,
+	Music
+}

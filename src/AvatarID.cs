@@ -1,0 +1,24 @@
+public enum AvatarID
+{
+	None,
+	Avatar1,
+	Avatar2,
+	Avatar3,
+	Avatar4,
+	Avatar5,
+	Avatar6,
+	Avatar7,
+	Avatar8,
+	Avatar9,
+	Avatar10,
+	Avatar11,
+	Avatar12,
+	Avatar13,
+	Avatar14,
+	Avatar15,
+	Avatar16,
+	Avatar17,
+	Avatar18,
+	Avatar19,
+	Avatar20
+}

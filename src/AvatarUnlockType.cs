@@ -1,0 +1,8 @@
+public enum AvatarUnlockType
+{
+	None,
+	Auto,
+	Stage,
+	TT1,
+	Beta
+}

@@ -1,0 +1,9 @@
+public enum BackgroundType
+{
+	Forest,
+	Desert,
+	Snow,
+	Cave,
+	Volcano,
+	Castle
+}

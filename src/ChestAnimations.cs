@@ -1,0 +1,7 @@
+public enum ChestAnimations
+{
+	NormalFall,
+	NormalOpen,
+	SpecialFall,
+	SpecialOpen
+}

@@ -1,0 +1,6 @@
+public enum ClanMessageType
+{
+	None,
+	Message,
+	MakeItRain
+}

@@ -1,0 +1,5 @@
+public enum DroppedItemType
+{
+	coin,
+	diamond
+}

@@ -1,0 +1,5 @@
+public enum EquipmentAction
+{
+	Add,
+	Remove
+}

@@ -1,0 +1,9 @@
+public enum EquipmentCategory
+{
+	None,
+	Weapon,
+	Hat,
+	Suit,
+	Aura,
+	Slash
+}

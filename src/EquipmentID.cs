@@ -1,0 +1,22 @@
+public enum EquipmentID
+{
+	None,
+	WeaponDefault,
+	HatDefault,
+	SuitDefault,
+	AuraDefault,
+	SlashDefault,
+	WeaponIronSword,
+	WeaponFlameBlade,
+	WeaponStarSabre,
+	HatLeatherCap,
+	HatKnightHelm,
+	HatCrown,
+	SuitTunic,
+	SuitChainMail,
+	SuitDragonArmor,
+	AuraSpark,
+	AuraFrost,
+	SlashWind,
+	SlashThunder
+}

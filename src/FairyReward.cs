@@ -1,0 +1,20 @@
+public enum FairyReward
+{
+	None,
+	DropCoins,
+	MakeItRainFairy,
+	ActiveSkillBurstDamage,
+	ActiveSkillCritBoost,
+	ActiveSkillHelperBoost,
+	ActiveSkillShadowClone,
+	ActiveSkillTapBoost,
+	ActiveSkillHandMidas,
+	VideoAdsCoins,
+	VideoAdsDiamonds,
+	VideoAdsManaRefill,
+	FatFairyPerkDoom,
+	FatFairyPerkClanMakeItRain,
+	FatFairyPerkMakeItRain,
+	FatFairyPerkPowerOfSwipe,
+	FatFairyPerkDoubleDamage
+}

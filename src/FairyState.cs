@@ -1,0 +1,8 @@
+public enum FairyState
+{
+	Hovering,
+	DroppingChest,
+	ChestOnGround,
+	FlyingAway,
+	FlownAway
+}

@@ -1,0 +1,12 @@
+public enum Language
+{
+	English,
+	French,
+	German,
+	Spanish,
+	Portuguese,
+	Russian,
+	Japanese,
+	Korean,
+	Chinese
+}

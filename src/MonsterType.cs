@@ -1,0 +1,9 @@
+public enum MonsterType
+{
+	None,
+	Slime,
+	Bat,
+	Goblin,
+	Skeleton,
+	Golem
+}

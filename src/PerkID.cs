@@ -1,0 +1,10 @@
+public enum PerkID
+{
+	None,
+	MakeItRain,
+	ClanMakeItRain,
+	Doom,
+	ManaPotion,
+	PowerOfSwipe,
+	DoubleDamage
+}

@@ -1,0 +1,10 @@
+public enum PetID
+{
+	None,
+	Dragon,
+	Griffin,
+	Phoenix,
+	Wolf,
+	Owl,
+	Turtle
+}

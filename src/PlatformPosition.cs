@@ -1,0 +1,10 @@
+public enum PlatformPosition
+{
+	None,
+	BottomLeft,
+	TopLeft,
+	BottomRight,
+	MiddleBottomRight,
+	MiddleTopRight,
+	TopRight
+}

@@ -1,0 +1,5 @@
+public enum QTEType
+{
+	None,
+	ClanShip
+}

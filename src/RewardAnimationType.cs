@@ -1,0 +1,12 @@
+public enum RewardAnimationType
+{
+	Gold,
+	Diamond,
+	Relics,
+	SkillPoint,
+	Artifact,
+	Equipment,
+	HelperWeapon,
+	Pet,
+	Perk
+}

@@ -1,0 +1,9 @@
+public enum ShopItem
+{
+	Egg,
+	Equipment,
+	Pet,
+	HelperWeaponUpgrade,
+	SkillPoint,
+	Relics
+}

@@ -1,0 +1,6 @@
+public enum SkillStatus
+{
+	Ready,
+	Active,
+	OnCooldown
+}

@@ -1,0 +1,5 @@
+public enum SocialMediaEnum
+{
+	FACEBOOK,
+	TWITTER
+}

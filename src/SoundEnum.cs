@@ -1,0 +1,21 @@
+public enum SoundEnum
+{
+	None,
+	TapButton1,
+	TapButton2,
+	Unavailable,
+	Upgrade,
+	ActiveSkillActivated,
+	ManaRegen,
+	FairyTap,
+	FairyTap2,
+	ChestOpen,
+	HeavyChestImpact,
+	ClanShipEnter,
+	ClanShipLoop,
+	ClanCrateOpen,
+	CrateLaunch,
+	MagicLaunch,
+	CollectCoin2,
+	Sparkle
+}

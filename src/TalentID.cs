@@ -1,0 +1,14 @@
+public enum TalentID
+{
+	None,
+	TapDamageBoost,
+	CritChanceBoost,
+	ManaPoolBoost,
+	ManaRegenBoost,
+	FireTapSkillBoost,
+	CloneSkillBoost,
+	CritSkillBoost,
+	HelperDmgSkillBoost,
+	BurstSkillBoost,
+	MidasSkillBoost
+}

@@ -1,0 +1,8 @@
+public enum TournamentStatus
+{
+	None,
+	Available,
+	Active,
+	Ended,
+	Retired
+}

@@ -1,0 +1,14 @@
+public enum TournamentType
+{
+	None,
+	Standard,
+	Helper,
+	MeleeHelper,
+	RangeHelper,
+	SpellHelper,
+	CritChance,
+	DoubleFairy,
+	ManaPool,
+	ManaRegen,
+	TapDamage
+}
