@@ -35,7 +35,14 @@ namespace GameHost
 					case "type": TypeText(rest == null ? null : Unquote(rest)); break;
 					case "wait":
 						int frames = (int)Math.Round(ToFloat(Arg(words, 1, "wait SECONDS")) * 30f);
-						for (int i = 0; i < frames; i++) Scene.Frame();
+						// Frames run at 30 a second of real time, so the wall clock that dates are read from moves too.
+						System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+						for (int i = 0; i < frames; i++)
+						{
+							Scene.Frame();
+							int due = (int)((i + 1) * Scene.FrameTime * 1000 - clock.ElapsedMilliseconds);
+							if (due > 0) System.Threading.Thread.Sleep(due);
+						}
 						return true;
 					case "show": Show(rest); return true;
 					case "add": Add(words); return true;
@@ -215,7 +222,10 @@ namespace GameHost
 			{
 				int eq = pair.IndexOf('=');
 				if (eq <= 0) throw new HostError("expected field=value, got " + pair);
-				SetMember(component, pair.Substring(0, eq), pair.Substring(eq + 1));
+				string member = pair.Substring(0, eq);
+				// The object's own values (position, localScale, active...) are set as a prefab description sets them.
+				if (component.GetType().GetMember(member, BindingFlags.Public | BindingFlags.Instance).Length == 0 && PrefabLoader.SetValue(obj, member, pair.Substring(eq + 1))) continue;
+				SetMember(component, member, pair.Substring(eq + 1));
 			}
 			if (created) obj.SetActive(true);
 			Console.WriteLine("added " + type.Name + " to " + Scene.PathOf(obj));

@@ -31,6 +31,8 @@ namespace GameHost
 
 			GameObject root = new GameObject("Scene");
 			root.SetActive(false);
+			// The game controller comes first, so its Start loads the saved game before any other Start runs.
+			AddSingleton(root, typeof(GameController));
 			string folder = Path.Combine(AppContext.BaseDirectory, "Resources", "Prefabs", "Scene");
 			if (Directory.Exists(folder))
 			{
@@ -47,12 +49,17 @@ namespace GameHost
 			foreach (Type type in GameAssembly.GetTypes().Where(IsSingleton).OrderBy(t => t.Name, StringComparer.Ordinal))
 			{
 				if (built.Any(o => o.GetComponent(type) != null)) continue;
-				GameObject obj = new GameObject(type.Name);
-				obj.transform.SetParent(root.transform, false);
-				obj.AddComponent(type);
-				PrefabLoader.FillEmptyFields(obj);
+				AddSingleton(root, type);
 			}
 			root.SetActive(true);
+		}
+
+		static void AddSingleton(GameObject root, Type type)
+		{
+			GameObject obj = new GameObject(type.Name);
+			obj.transform.SetParent(root.transform, false);
+			obj.AddComponent(type);
+			PrefabLoader.FillEmptyFields(obj);
 		}
 
 		public static void Frame()
@@ -101,6 +108,15 @@ namespace GameHost
 		/// <summary>Objects whose path ends with name (one name or a path suffix), newest first.</summary>
 		public static List<GameObject> FindAll(string name, bool activeOnly)
 		{
+			int hash = name.LastIndexOf('#');
+			int index;
+			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index))
+			{
+				// NAME#N: the N-th of the objects named so, oldest first.
+				List<GameObject> matches = FindAll(name.Substring(0, hash), activeOnly);
+				matches.Reverse();
+				return index < matches.Count ? new List<GameObject> { matches[index] } : new List<GameObject>();
+			}
 			return All().Where(o => (!activeOnly || o.activeInHierarchy) && EndsWith(PathOf(o), name))
 				.OrderByDescending(o => o.GetInstanceID()).ToList();
 		}

@@ -35,22 +35,22 @@ public static class GHTool
 
 	/// <summary>
 	/// Short form of a number: below 1000 the number itself (one decimal, two with showDecimals),
-	/// then K, M, B, T and aa, ab ... az, ba ... with one (or two) decimals, rounded down.
+	/// then K, M, B, T and aa, ab ... az, ba ... with one (or two) decimals, always rounded down.
 	/// </summary>
 	public static string ShowDoubleInShortString(this double value, bool showDecimals = false)
 	{
 		if (double.IsNaN(value) || double.IsInfinity(value)) return value.ToString(CultureInfo.InvariantCulture);
 		if (value < 0) return "-" + ShowDoubleInShortString(-value, showDecimals);
 		int decimals = showDecimals ? 2 : 1;
+		double factor = Math.Pow(10, decimals);
 		if (value < 1000)
 		{
-			return Math.Round(value, decimals).ToString(showDecimals ? "0.##" : "0.#", CultureInfo.InvariantCulture);
+			return (Math.Floor(value * factor + 1e-6) / factor).ToString(showDecimals ? "0.##" : "0.#", CultureInfo.InvariantCulture);
 		}
 		int tier = (int)Math.Floor(Math.Log10(value) / 3);
 		double scaled = value / Math.Pow(1000, tier);
 		if (scaled >= 1000) { tier++; scaled /= 1000; }
 		else if (scaled < 1) { tier--; scaled *= 1000; }
-		double factor = Math.Pow(10, decimals);
 		scaled = Math.Floor(scaled * factor + 1e-6) / factor;
 		return scaled.ToString("F" + decimals, CultureInfo.InvariantCulture) + GetNumberSuffix(tier);
 	}

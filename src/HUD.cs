@@ -17,7 +17,7 @@ public class HUD : Singleton<HUD>
 
 	void Awake()
 	{
-		foreach (ActiveSkillButton skillButton in GetComponentsInChildren<ActiveSkillButton>(true))
+		foreach (ActiveSkillButton skillButton in GameController.FindAllInScene<ActiveSkillButton>())
 		{
 			allActiveSkillButtons[skillButton.activeSkillID] = skillButton;
 		}

@@ -54,7 +54,10 @@ public class PanelModel : Singleton<PanelModel>
 
 	public PanelScript CreateFairyPanel(FairyReward fairyReward, Action<PanelScript> yesCallback, Action<PanelScript> noCallback)
 	{
-		return CreatePlainPanel("FAIRY_VIDEO_TITLE", "FAIRY_VIDEO_" + fairyReward.GetEnumString(), yesCallback, noCallback);
+		// The fairy closes its panel itself, after the video when it has to show COLLECT first.
+		PanelScript panel = CreatePlainPanel("FAIRY_VIDEO_TITLE", "FAIRY_VIDEO_" + fairyReward.GetEnumString(), yesCallback, noCallback);
+		panel.closeOnButtons = false;
+		return panel;
 	}
 
 	public PanelScript CreateActiveSkillPanel(ActiveSkillID activeSkillID)
@@ -129,10 +132,10 @@ public class PanelModel : Singleton<PanelModel>
 		return CreateClanPanel<ClanChatPanel>("ClanChatPanel");
 	}
 
-	public ClanCreatePanel CreateClanCreatePanel(bool isCreatingClan)
+	public ClanCreatePanel CreateClanCreatePanel(bool isSettings)
 	{
 		ClanCreatePanel panel = CreateClanPanel<ClanCreatePanel>("ClanCreatePanel");
-		panel.Init(isCreatingClan);
+		panel.Init(isSettings);
 		return panel;
 	}
 

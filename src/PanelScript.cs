@@ -13,6 +13,7 @@ public class PanelScript : MonoBehaviour
 	public tk2dUIItem noButton;
 	public tk2dUIItem closeButton;
 	public TextMeshPro yesButtonText;
+	public bool closeOnButtons = true;
 
 	private string titleKey;
 	private string messageKey;
@@ -66,13 +67,13 @@ public class PanelScript : MonoBehaviour
 	void YesButtonHandler()
 	{
 		if (yesCallback != null) yesCallback(this);
-		DestroyPanel();
+		if (closeOnButtons) DestroyPanel();
 	}
 
 	void NoButtonHandler()
 	{
 		if (noCallback != null) noCallback(this);
-		DestroyPanel();
+		if (closeOnButtons) DestroyPanel();
 	}
 
 	public void BigCloseButtonHandler()

@@ -10,4 +10,9 @@ public class PrizeInfo
 	// Diamonds, equipment, weapon, premium weapon, pet and perk: at most one text each.
 	public string[] prizes = new string[6];
 	public int equipmentCount;
+
+	public override string ToString()
+	{
+		return "Ranks " + startRank + "-" + endRank + ": " + string.Join(", ", System.Array.FindAll(prizes, (p) => p != null));
+	}
 }

@@ -291,6 +291,7 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 				// Update achievement, prestige
 				AchievementModel.instance.AddProgress(AchievementType.ParticipatedTournament, 1);
 				PrestigeModel.instance.TournamentPrestige(response);
+				RefreshTournamentStatus();
 
 				if (onSuccess != null)
 					onSuccess();
@@ -724,7 +725,7 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 		}
 
 		// The list is registered before the rows are filled, so a bracket with no matching rows
-		// stays cached as empty and sends later lookups to the fallback above.
+		// stays cached as empty and sends this and later lookups to the fallback above.
 		allPrizeInfos[bracketKey] = new List<PrizeInfo>();
 
 		InfoDoc doc = InfoDocs.GetInfoDoc("PrizeInfoDoc");
@@ -824,7 +825,7 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 			allPrizeInfos[bracketKey].Add(prizeInfo);
 		}
 
-		return allPrizeInfos[bracketKey];
+		return ParsePrizeInfoDoc(tournamentType, tournamentBracket);
 	}
 
 	public PrizeInfo GetTournamentPrize(int rank)

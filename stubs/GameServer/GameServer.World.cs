@@ -166,9 +166,10 @@ public static partial class GameServer
 		if (DateTime.UtcNow < next.start) return Error("404", "The tournament has not started");
 		if (state.joinedTournament != null && state.joinedTournament.id == next.id) return Error("409", "Already in this tournament");
 		int stage = Math.Max(1, Get(args, "stage", 1));
-		state.joinedTournament = new ServerTournament { id = next.id, type = next.type, start = next.start, end = next.end, startStage = stage, score = stage };
+		// Everyone starts the tournament over from stage 1; the stage reached so far picks the prize bracket.
+		state.joinedTournament = new ServerTournament { id = next.id, type = next.type, start = next.start, end = next.end, startStage = stage, score = 1 };
 		Dictionary<string, object> answer = TournamentData(next);
-		answer["start_stage"] = stage;
+		answer["start_stage"] = 1;
 		return answer;
 	}
 

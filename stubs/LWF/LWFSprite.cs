@@ -9,6 +9,7 @@ public class LWFSprite : MonoBehaviour
 {
     // How long one pass of any clip lasts.
     public static float clipLength = 0.5f;
+    public float clipSeconds;
     static readonly List<LWFSprite> playing = new List<LWFSprite>();
 
     class Clip
@@ -56,6 +57,7 @@ public class LWFSprite : MonoBehaviour
     {
         if (current == null)
             return;
+        float clipLength = clipSeconds > 0 ? clipSeconds : LWFSprite.clipLength;
         elapsed += dt;
         while (current != null && elapsed >= clipLength)
         {

@@ -15,6 +15,9 @@ public class tk2dUIItem : MonoBehaviour
     {
         if (this == null || !enabled || !gameObject.activeInHierarchy || !tk2dUIManager.inputOn)
             return false;
+        Collider collider = GetComponent<Collider>();
+        if (collider != null && !collider.enabled)
+            return false;
         if (OnDown != null) OnDown();
         if (OnUp != null) OnUp();
         if (OnClick != null) OnClick();
