@@ -338,6 +338,8 @@ namespace GameHost
 			{
 				if (i < args.Length) values[i] = Convert(args[i], parameters[i].ParameterType);
 				else if (parameters[i].IsOptional) values[i] = Type.Missing;
+				// a callback left out gets one that prints what it receives
+				else if (typeof(Delegate).IsAssignableFrom(parameters[i].ParameterType)) values[i] = Callback(parameters[i].ParameterType);
 				else return null;
 			}
 			if (hasParams)
@@ -494,6 +496,9 @@ namespace GameHost
 				return (value is IDictionary ? "{" : "[") + items + (value is IDictionary ? "}" : "]");
 			}
 			if (value is IFormattable) return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
+			// a game object with a name (a clan...) shows it
+			PropertyInfo named = type.GetProperty("name");
+			if (named != null && named.PropertyType == typeof(string) && value.ToString() == type.FullName) return type.Name + " " + named.GetValue(value);
 			return value.ToString();
 		}
 

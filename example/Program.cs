@@ -33,6 +33,8 @@ namespace GameHost
 			try
 			{
 				Scene.Build(save);
+				// A first start registers, then syncs with the server: both answers are in after three frames.
+				Scene.Frame();
 				Scene.Frame();
 				Scene.Frame();
 			}

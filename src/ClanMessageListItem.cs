@@ -19,14 +19,9 @@ public class ClanMessageListItem : MonoBehaviour
 	public GameObject perkMarker;
 	public tk2dSprite perkIcon;
 
-	public string playerID { get; private set; }
-	public ClanMessageType clanMessageType { get; private set; }
-
 	public void Init(ClanMessageType type, string message, string memberPlayerId, string memberName, ClanRole role, AvatarID avatarID,
 	                 string timeStamp, bool isMe, PerkID perkID, float perkDuration)
 	{
-		playerID = memberPlayerId;
-		clanMessageType = type;
 		Language lang = LocalizationModel.currentLanguage;
 		Singleton<LocalizationModel>.instance.SetFont(messageText, lang);
 		Singleton<LocalizationModel>.instance.SetFont(roleText, lang);

@@ -23,11 +23,6 @@ public class DroppedItemQueue : MonoBehaviour
 		prefabs = new Dictionary<DroppedItemType, GameObject>();
 	}
 
-	public int activeItemCount
-	{
-		get { return activeItems.Count; }
-	}
-
 	/// <summary>
 	/// Drops itemsToSpawn items sharing totalAmount at spawnPos; they land near it and fly to goalPos when
 	/// collected.

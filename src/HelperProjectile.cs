@@ -10,11 +10,9 @@ public class HelperProjectile : MonoBehaviour
 	public Transform initialTransform;
 	public Vector3 targetPos = new Vector3(2.5f, 3f, 3f);
 	public float flyTime = 0.4f;
-	public double damage { get; private set; }
 
 	public void DoAttack(double iDamage, Queue<HelperProjectile> pool)
 	{
-		damage = iDamage;
 		StopAllCoroutines();
 		StartCoroutine(FlyToTarget(pool));
 	}

@@ -49,7 +49,9 @@ public class PanelModel : Singleton<PanelModel>
 	public PanelScript CreateFundingPanel(int amountNeeded, PurchaseType purchaseType, string itemName)
 	{
 		int missing = amountNeeded - Singleton<PlayerModel>.instance.Diamonds;
-		return CreatePlainPanel("NOT_ENOUGH_DIAMONDS", GHTool.Format(LocalizationModel.GetLocalizedString("NEED_MORE_DIAMONDS"), missing, LocalizationModel.GetLocalizedString(itemName)));
+		// Without an item name the panel names the kind of purchase.
+		string item = string.IsNullOrEmpty(itemName) ? "PURCHASE_" + purchaseType : itemName;
+		return CreatePlainPanel("NOT_ENOUGH_DIAMONDS", GHTool.Format(LocalizationModel.GetLocalizedString("NEED_MORE_DIAMONDS"), missing, LocalizationModel.GetLocalizedString(item)));
 	}
 
 	public PanelScript CreateFairyPanel(FairyReward fairyReward, Action<PanelScript> yesCallback, Action<PanelScript> noCallback)

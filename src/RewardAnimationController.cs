@@ -24,11 +24,6 @@ public class RewardAnimationController : Singleton<RewardAnimationController>
 	private Queue<RewardShowing> queue = new Queue<RewardShowing>();
 	private bool isShowing;
 
-	public bool IsShowing
-	{
-		get { return isShowing; }
-	}
-
 	void Awake()
 	{
 		rewardText.gameObject.SetActive(false);

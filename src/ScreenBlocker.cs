@@ -16,11 +16,6 @@ public class ScreenBlocker : Singleton<ScreenBlocker>
 	private readonly HashSet<int> spinnerIds = new HashSet<int>();
 	private int nextId = 1;
 
-	public static bool isBlocking
-	{
-		get { return instance != null && instance.blockerEndTimes.Count > 0; }
-	}
-
 	public static int Add(float seconds = DEFAULT_SECONDS, bool showSpinner = false)
 	{
 		ScreenBlocker blocker = instance;

@@ -164,6 +164,8 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 		else if (currentUTCTime >= currentTournament.endTime)
 		{
 			tournamentStatus = TournamentStatus.Ended;
+			// The final rank, which CollectReward's prize lookup reads, comes with the leaderboard.
+			GetTournamentLeaderboard();
 		}
 		else
 		{

@@ -96,7 +96,7 @@ public class WorldTests
 	// Makes the stand-in's next tournament run from an hour ago until the given seconds from now.
 	static void RunTournament(float secondsLeft)
 	{
-		GameServer.state.nextTournament = new ServerTournament { id = "T1", type = "TapDamage", start = DateTime.UtcNow.AddHours(-1), end = DateTime.UtcNow.AddSeconds(secondsLeft) };
+		GameServer.StartTournament("TapDamage", secondsLeft);
 		TournamentModel.instance.UpdateNextTournamentDate(GameServer.state.nextTournament.start);
 		TestScene.Wait(0.1f);
 	}
@@ -137,8 +137,6 @@ public class WorldTests
 		GameServer.state.tournamentPlayers.Add(new ServerTournamentPlayer { name = "Rival", score = 999 });
 		PassRealTime(1.1f);
 		Assert.Equal(TournamentStatus.Ended, TournamentModel.instance.tournamentStatus);
-		TournamentModel.instance.GetTournamentLeaderboard();
-		TestScene.Wait(0.1f);
 		Assert.Equal(2, TournamentModel.instance.GetCurrentRank());
 
 		int diamonds = PlayerModel.instance.Diamonds;

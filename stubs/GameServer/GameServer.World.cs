@@ -149,6 +149,13 @@ public static partial class GameServer
 		return state.nextTournament;
 	}
 
+	/// <summary>Sets up the next tournament: running since an hour ago, ending in the given seconds (tests, GameHost).</summary>
+	public static void StartTournament(string type, double secondsLeft)
+	{
+		state.nextTournament = new ServerTournament { id = NewCode(), type = type, start = DateTime.UtcNow.AddHours(-1), end = DateTime.UtcNow.AddSeconds(secondsLeft) };
+		Save();
+	}
+
 	static Dictionary<string, object> TournamentData(ServerTournament t)
 	{
 		return new Dictionary<string, object> { { "tournament_type", t.type }, { "tournament_id", t.id }, { "tournament_start", Iso(t.start) }, { "tournament_end_utc", Iso(t.end) } };

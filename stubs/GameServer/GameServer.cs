@@ -38,6 +38,12 @@ public static partial class GameServer
 		online = true;
 	}
 
+	/// <summary>Takes the connection down (false) or up again: GameHost's way to play offline.</summary>
+	public static void SetOnline(bool value)
+	{
+		online = value;
+	}
+
 	public static void Save()
 	{
 		if (StateFile == null) return;
@@ -193,7 +199,6 @@ public class ServerPlayer
 {
 	public string id;
 	public string name;
-	public string supportCode { get { return id; } }
 	public string countryCode;
 	public DateTime registered;
 	public int diamondsReceived;

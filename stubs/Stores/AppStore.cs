@@ -22,12 +22,12 @@ namespace Stores
 		}
 
 		/// <summary>Records a completed purchase (a test's own call; the game never buys here).</summary>
-		public static void RecordPurchase(string productId, double price)
+		internal static void RecordPurchase(string productId, double price)
 		{
 			purchases.Add(new StorePurchase { productId = productId, price = price, purchaseTime = DateTime.UtcNow });
 		}
 
-		public static void Reset()
+		internal static void Reset()
 		{
 			purchases.Clear();
 		}
