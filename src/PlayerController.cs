@@ -6,7 +6,8 @@ using UnityEngine;
 public class PlayerController : Singleton<PlayerController>
 {
 	public LWFSprite playerSprite;
-	public GameObject clanPlayer;
+	public PlayerLWFSprite clanPlayer;
+	public DungeonPlayerAnimationStateHandler clanPlayerStateHandler;
 
 	private float clanPlayerTimeLeft;
 	private float clanPlayerTapsPerSecond;
@@ -14,7 +15,7 @@ public class PlayerController : Singleton<PlayerController>
 
 	void Start()
 	{
-		clanPlayer.SetActive(false);
+		clanPlayer.gameObject.SetActive(false);
 		playerSprite.PlayAnimation("Idle", LWFAnimationClipType.Loop, 0, null, null);
 	}
 
@@ -26,7 +27,18 @@ public class PlayerController : Singleton<PlayerController>
 		clanPlayerTimeLeft = seconds;
 		clanPlayerTapsPerSecond = tapsPerSecond;
 		clanPlayerTapTimer = 0;
-		clanPlayer.SetActive(true);
+		// The helper wears the looks of another member of the player's clan.
+		Clan clan = Singleton<ClanModel>.instance.myClan;
+		if (clan != null)
+		{
+			foreach (ClanMember member in clan.clanMembers.Values)
+			{
+				if (member.playerID == Singleton<AccountModel>.instance.supportCode) continue;
+				Singleton<ClanController>.instance.LoadClanMemberCustomization(member, clanPlayer, clanPlayerStateHandler);
+				break;
+			}
+		}
+		clanPlayer.gameObject.SetActive(true);
 	}
 
 	void Update()
@@ -43,6 +55,6 @@ public class PlayerController : Singleton<PlayerController>
 				Singleton<PlayerModel>.instance.DoTapDamage();
 			}
 		}
-		if (clanPlayerTimeLeft <= 0) clanPlayer.SetActive(false);
+		if (clanPlayerTimeLeft <= 0) clanPlayer.gameObject.SetActive(false);
 	}
 }

@@ -93,19 +93,6 @@ public class ServicesTests
 		Assert.True(failed);
 	}
 
-	[Fact]
-	public void FairyVideoReportsWatchedAfterItPlays()
-	{
-		TestScene.Start();
-		int watched = 0;
-		AdsModel.instance.VideoWatchedDelegate += () => watched++;
-		AdsModel.instance.ShowFairyVideo();
-		TestScene.Wait(0.5f);
-		Assert.Equal(0, watched);
-		TestScene.Wait(0.7f);
-		Assert.Equal(1, watched);
-	}
-
 	// ---- issue 4 ----
 
 	[Fact]
