@@ -25,12 +25,14 @@ public class HUD : Singleton<HUD>
 
 	public void PulseResourceSprite(DroppedItemType droppedItemType)
 	{
-		if (droppedItemType == DroppedItemType.coin)
-		{
-			LeanTween.cancel(coinSprite.gameObject);
-			coinSprite.transform.localScale = Vector3.one;
-			LeanTween.scale(coinSprite.gameObject, Vector3.one * 1.2f, 0.1f).setLoopPingPong(1);
-		}
+		if (droppedItemType == DroppedItemType.coin) Pulse(coinSprite.gameObject);
+	}
+
+	void Pulse(GameObject target)
+	{
+		LeanTween.cancel(target);
+		target.transform.localScale = Vector3.one;
+		LeanTween.scale(target, Vector3.one * 1.2f, 0.1f).setLoopPingPong(1);
 	}
 
 	/// <summary>
@@ -46,8 +48,6 @@ public class HUD : Singleton<HUD>
 	/// </summary>
 	public void SpawnManaBottle(Vector3 position)
 	{
-		LeanTween.cancel(manaPotionButton.gameObject);
-		manaPotionButton.transform.localScale = Vector3.one;
-		LeanTween.scale(manaPotionButton.gameObject, Vector3.one * 1.2f, 0.1f).setLoopPingPong(1);
+		Pulse(manaPotionButton.gameObject);
 	}
 }

@@ -9,7 +9,7 @@ public class PanelModel : Singleton<PanelModel>
 {
 	public const string PlainPanel = "Panel";
 
-	public T CreatePanel<T>(string prefabName) where T : PanelScript
+	T CreatePanel<T>(string prefabName) where T : PanelScript
 	{
 		GameObject prefab = Resources.Load("Prefabs/Panels/" + prefabName) as GameObject;
 		if (prefab == null)
