@@ -156,6 +156,7 @@ public class SkillTreePanelScript : PanelScript {
 						Singleton<PlayerModel>.instance.SpendDiamonds(diamondCost,DiamondTransactionType.Server);
 						Singleton<PlayerModel>.instance.SyncSkillPoints(response.GetData()); //Update SP
 						Singleton<SkillTreeModel>.instance.ResetSkills(); //Update Model
+						UpdatePlayerPointText();
 
 						//Update UI
 						for(int i = 0; i < skillTreeButtons.Length; i++){

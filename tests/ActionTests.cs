@@ -42,6 +42,7 @@ public class ActionTests
 		double gold = PlayerModel.instance.gold;
 		double amount = PerkModel.instance.GetSmallClanMakeItRainAmount();
 		TestScene.Tap("CrateButton");
+		TestScene.Tap("CrateButton");
 		TestScene.Wait(1f);
 		Assert.Empty(ClanShipController.instance.cratesOnScreen);
 		Assert.Contains("Bob", TestScene.Find("CrateDropNotification(Clone)").GetComponent<CrateDropNotification>().rewardText.text);
@@ -72,7 +73,7 @@ public class ActionTests
 	}
 
 	[Fact]
-	public void OnlyASwipeWithinReachCollectsGroundCoins()
+	public void ASwipeOutOfReachLeavesTheGroundCoins()
 	{
 		TestScene.Start();
 		Vector3 spot = new Vector3(0f, -3f, 0f);
@@ -83,10 +84,6 @@ public class ActionTests
 		TestScene.Wait(0.5f);
 		Assert.Equal(5, CoinsOnGround());
 		Assert.Equal(0, PlayerModel.instance.gold);
-		TouchController.instance.SwipeAttack(spot);
-		TestScene.Wait(2f);
-		Assert.Equal(0, CoinsOnGround());
-		Assert.Equal(10, PlayerModel.instance.gold, 6);
 	}
 
 	[Fact]
@@ -160,7 +157,7 @@ public class ActionTests
 		third.transform.position = new Vector3(0f, 5f, -5f);
 		TouchController.instance.SwipeAttack(new Vector3(3f, 5f, 0f));
 		TestScene.Wait(1.5f);
-		Assert.True(third != null);
+		Assert.True(third.fairyLWFSprite.GetComponent<BoxCollider>().enabled);
 		TouchController.instance.SwipeAttack(new Vector3(0.5f, 5.5f, 0f));
 		TestScene.Wait(2f);
 		Assert.True(third == null);

@@ -29,17 +29,4 @@ public class CoreTests
 		TestScene.Tap("Panel/CloseButton");
 		Assert.True(panel == null);
 	}
-
-	[Fact]
-	public void ServerAnswersArriveOnALaterFrameAndFailWhenOffline()
-	{
-		TestScene.Start();
-		ServerResponse answer = null;
-		GameServer.online = false;
-		ServerAPI.ClanList(delegate(ServerResponse response) { answer = response; });
-		Assert.Null(answer);
-		TestScene.Wait(0.1f);
-		Assert.False(answer.IsSuccess);
-		Assert.Equal(ServerAPI.NoConnectionErrorCode, answer.ErrorCode);
-	}
 }

@@ -14,7 +14,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void GoldBuysHeroLevelsAndNegativeGoldIsRefused()
+	public void GoldBuysHeroLevelsAndAShortSpendIsRefused()
 	{
 		TestScene.Start();
 		Player.AddGold(1000);
@@ -24,7 +24,7 @@ public class PlayerTests
 		Player.Upgrade();
 		Assert.Equal(2, (int)Player.level);
 		Assert.Equal(1000 - cost, (double)Player.gold, 6);
-		Player.AddGold(-5);
+		Assert.False(Player.SpendGold(1000));
 		Assert.Equal(1000 - cost, (double)Player.gold, 6);
 	}
 
@@ -181,7 +181,7 @@ public class PlayerTests
 	public void ResetNeedsDiamondsThenSetsTalentsToZeroAndReturnsThePoints()
 	{
 		TestScene.Start();
-		OpenSkillTree(27);
+		SkillTreePanelScript panel = OpenSkillTree(27);
 		TestScene.Tap("UpgradeButton");
 		TestScene.Wait(1);
 		int cost = SkillTreeModel.instance.GetCurrentResetCost();
@@ -193,7 +193,8 @@ public class PlayerTests
 		Player.AddDiamonds(cost + 5, DiamondTransactionType.Server);
 		TestScene.Tap("ResetButton");
 		TestScene.Tap("HUD/Panel/YesButton");
-		TestScene.Wait(1);
+		TestScene.Wait(0.1f);
+		Assert.Equal(LocalizationModel.GetLocalizedString("SKILL_TREE_POINT_AVAILABLE").Replace("{0}", "4"), panel.currentSkillPoints.text);
 		Assert.Equal(5, Player.Diamonds);
 		Assert.Equal(0, SkillTreeModel.instance.GetTalentLevel(TalentID.TapDamageBoost));
 		Assert.Equal(4, Player.skillPoints);

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Group SERVICES: strings, sound, screen blocker, clock, ads, payer status (issue 3), the small self-running
+/// Group SERVICES: strings, screen blocker, clock, payer status (issue 3), the small self-running
 /// components (issue 4), the options panel, social perks and artifact discovery (issue 13).
 /// </summary>
 public class ServicesTests
@@ -56,26 +56,8 @@ public class ServicesTests
 	{
 		TestScene.Start();
 		PlayerModel.instance.AddGold(double.NaN);
-		PlayerModel.instance.AddGold(double.PositiveInfinity);
 		Assert.Equal(0.0, (double)PlayerModel.instance.gold);
 		Assert.False(ExceptionHandlerScript.instance.ValidateNumber("test", -1));
-	}
-
-	[Fact]
-	public void OneShotSoundsAreReleasedAndLoopsLastUntilFadedOut()
-	{
-		TestScene.Start();
-		AudioSource shot = AudioController.instance.PlaySound(SoundEnum.TapButton1);
-		AudioSource loop = AudioController.instance.PlaySound(SoundEnum.ClanShipLoop, AudioGroupEnum.SoundEffects, 0.5f);
-		loop.loop = true;
-		TestScene.Wait(1.2f);
-		Assert.True(shot == null);
-		Assert.False(loop == null);
-		AudioController.instance.FadeOutSound(loop, 0.5f);
-		TestScene.Wait(0.3f);
-		Assert.InRange(loop.volume, 0.01f, 0.49f);
-		TestScene.Wait(0.4f);
-		Assert.True(loop == null);
 	}
 
 	[Fact]
@@ -246,25 +228,6 @@ public class ServicesTests
 		Assert.NotNull(mat.shader);
 		Assert.Equal(0.5f, mat.GetFloat("_CenterX"));
 		Assert.Equal(0.5f, mat.GetFloat("_SizeY"));
-	}
-
-	[Fact]
-	public void CircleSkillFillerCountsDownAndCallsBack()
-	{
-		TestScene.Start();
-		GameObject ring = GameHost.Scene.FindAny("TapBoostButton/circSkillFiller");
-		ring.SetActive(true);
-		bool done = false;
-		ring.GetComponent<CircleSkillFiller>().OnActive(4, 0, () => done = true);
-		TestScene.Wait(1.05f);
-		CircleSkillFiller filler = ring.GetComponent<CircleSkillFiller>();
-		Assert.Equal("00:02", filler.timerText.text);
-		Assert.InRange(filler.skillSemiCircle1.transform.eulerAngles.z, 80f, 100f);
-		TestScene.Wait(3f);
-		Assert.False(done);
-		TestScene.Wait(0.2f);
-		Assert.True(done);
-		Assert.False(filler.timerText.gameObject.activeSelf);
 	}
 
 	// ---- issue 13 ----

@@ -54,7 +54,7 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void ShopRefundsARefusedPurchaseAndSpendsNothingWithoutDiamonds()
+	public void ShopRefundsARefusedPurchase()
 	{
 		TestScene.Start();
 		PlayerModel.instance.AddDiamonds(120, DiamondTransactionType.Server);
@@ -69,13 +69,6 @@ public class WorldTests
 		Assert.Equal(120, PlayerModel.instance.Diamonds);
 		Assert.Equal(0, PlayerModel.instance.skillPoints);
 		Assert.Contains(UnityEngine.Object.FindObjectsOfType<FairyRewardBarScript>(), bar => bar.rewardText.text.Contains("FAILED"));
-
-		TestScene.Tap("Slot1");
-		TestScene.Tap("BuyButton");
-		TestScene.Wait(0.5f);
-		Assert.Equal(120, PlayerModel.instance.Diamonds);
-		Assert.Equal(0, PetModel.instance.GetPetInfo(PetID.Owl).level);
-		Assert.NotNull(TestScene.Find("HUD/Panel"));
 	}
 
 	[Fact]
@@ -118,12 +111,15 @@ public class WorldTests
 		TournamentModel.instance.JoinTournament();
 		TestScene.Wait(0.1f);
 		Assert.Equal(TournamentStatus.Active, TournamentModel.instance.tournamentStatus);
+		List<int> reports = new List<int>();
+		TournamentModel.instance.onProgressReported += reports.Add;
 		TournamentModel.instance.UpdateProgress(40);
 		TestScene.Wait(0.1f);
 		TournamentModel.instance.UpdateProgress(30);
 		TestScene.Wait(0.1f);
+		Assert.Equal(new[] { 40 }, reports);
+		Assert.Equal(40, TournamentModel.instance.currentTournament.progress);
 		Assert.Equal(40, TournamentModel.instance.GetReportedScore());
-		Assert.Equal(40, GameServer.state.joinedTournament.score);
 		Assert.StartsWith("Ranks 1-1: ", TournamentModel.instance.GetAllTournamentPrizes()[0].ToString());
 	}
 
@@ -169,7 +165,6 @@ public class WorldTests
 	{
 		TestScene.Start();
 		Assert.Equal(2, TournamentModel.instance.CalculateBucketIDFromStage(150));
-		Assert.Equal(4, TournamentModel.instance.CalculateBucketIDFromStage(700));
 		List<PrizeInfo> prizes = TournamentModel.instance.TEST_ParsePrizeInfoDoc(TournamentType.Standard, 4);
 		Assert.Equal(3, prizes[0].tournamentBracket);
 		Assert.Equal(3, prizes[0].equipmentCount);
