@@ -3,6 +3,5 @@
 /// </summary>
 public enum GHtk2dFont
 {
-	TitanOrange,
-	TitanWhite
+	TitanOrange
 }

@@ -13,15 +13,12 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredInt(int value) { return new ObscuredInt(value); }
         public static implicit operator int(ObscuredInt value) { return value.value; }
-        public static ObscuredInt operator ++(ObscuredInt v) { return v.value + 1; }
-        public static ObscuredInt operator --(ObscuredInt v) { return v.value - 1; }
 
         public bool Equals(ObscuredInt other) { return value == other.value; }
         public int CompareTo(ObscuredInt other) { return value.CompareTo(other.value); }
         public override bool Equals(object obj) { return obj is ObscuredInt o ? Equals(o) : obj is int i && i == value; }
         public override int GetHashCode() { return value.GetHashCode(); }
         public override string ToString() { return value.ToString(); }
-        public string ToString(string format) { return value.ToString(format); }
     }
 
     [Serializable]
@@ -33,14 +30,11 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredDouble(double value) { return new ObscuredDouble(value); }
         public static implicit operator double(ObscuredDouble value) { return value.value; }
-        public static ObscuredDouble operator ++(ObscuredDouble v) { return v.value + 1.0; }
-        public static ObscuredDouble operator --(ObscuredDouble v) { return v.value - 1.0; }
 
         public bool Equals(ObscuredDouble other) { return value.Equals(other.value); }
         public int CompareTo(ObscuredDouble other) { return value.CompareTo(other.value); }
         public override bool Equals(object obj) { return obj is ObscuredDouble o ? Equals(o) : obj is double d && d.Equals(value); }
         public override int GetHashCode() { return value.GetHashCode(); }
         public override string ToString() { return value.ToString(); }
-        public string ToString(string format) { return value.ToString(format); }
     }
 }

@@ -14,7 +14,6 @@ public class LWFSprite : MonoBehaviour
 
     class Clip
     {
-        public string name;
         public LWFAnimationClipType type;
         public Action onStart, onEnd;
     }
@@ -23,20 +22,18 @@ public class LWFSprite : MonoBehaviour
     [NonSerialized] float elapsed;
     [NonSerialized] readonly Queue<Clip> queue = new Queue<Clip>();
 
-    public string currentAnimation { get { return current == null ? null : current.name; } }
-
     // Stops what is playing (its end callback is not called), drops the queue and starts this clip.
     public void PlayAnimation(string animationName, LWFAnimationClipType clipType, int startFrame, Action onStart, Action onEnd)
     {
         queue.Clear();
-        Begin(new Clip { name = animationName, type = clipType, onStart = onStart, onEnd = onEnd });
+        Begin(new Clip { type = clipType, onStart = onStart, onEnd = onEnd });
     }
 
     // Plays the clip after those already playing or queued (at once when nothing plays). A Loop clip gives
     // way to a queued clip at the end of its current pass.
     public void QueueAnimation(string animationName, LWFAnimationClipType clipType, int startFrame, Action onStart, Action onEnd)
     {
-        var clip = new Clip { name = animationName, type = clipType, onStart = onStart, onEnd = onEnd };
+        var clip = new Clip { type = clipType, onStart = onStart, onEnd = onEnd };
         if (current == null && queue.Count == 0)
             Begin(clip);
         else

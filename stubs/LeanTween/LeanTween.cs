@@ -5,13 +5,11 @@ using UnityEngine;
 
 public enum LeanTweenType
 {
-    notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInSine, easeOutSine, easeInOutSine, easeOutBack, once, pingPong
+    linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInSine, easeOutSine, easeInOutSine, easeOutBack
 }
 
 public class LTDescr
 {
-    static int nextId;
-    public readonly int id = ++nextId;
     internal GameObject target;
     internal int kind;                  // 0 moveLocal, 1 move, 2 scale, 3 value
     internal Vector3 from, to;
@@ -105,7 +103,6 @@ public static class LeanTween
     }
 
     public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time) { return Add(gameObject, 0, Vector3.zero, to, time, false); }
-    public static LTDescr move(GameObject gameObject, Vector3 to, float time) { return Add(gameObject, 1, Vector3.zero, to, time, false); }
     public static LTDescr scale(GameObject gameObject, Vector3 to, float time) { return Add(gameObject, 2, Vector3.zero, to, time, false); }
 
     public static LTDescr value(GameObject gameObject, Action<float> callOnUpdate, float from, float to, float time)

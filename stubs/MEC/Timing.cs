@@ -18,8 +18,6 @@ namespace MovementEffects
 
         static readonly List<Routine> routines = new List<Routine>();
 
-        public static IEnumerator<float> RunCoroutine(IEnumerator<float> coroutine) { return RunCoroutine(coroutine, null); }
-
         // The first step runs at once; each yielded value is the number of seconds to wait (0: the next frame).
         public static IEnumerator<float> RunCoroutine(IEnumerator<float> coroutine, string tag)
         {
@@ -30,8 +28,6 @@ namespace MovementEffects
             Step(r);
             return coroutine;
         }
-
-        public static float WaitForSeconds(float waitTime) { return waitTime; }
 
         public static int KillCoroutines(string tag)
         {

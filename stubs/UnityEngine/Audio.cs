@@ -1,43 +1,17 @@
-// Stand-in for the Unity engine (UnityEngine): audio sources, clips and particle systems (plain state holders; no sound, no particles).
+// Stand-in for the Unity engine (UnityEngine): audio sources and particle systems (plain state holders; no sound, no particles).
 using System;
 
 namespace UnityEngine
 {
-    public class AudioClip : Object
-    {
-        public float length = 1f;
-    }
-
     public class AudioSource : Behaviour
     {
-        AudioClip clipRef;
         public bool loop;
-        public bool playOnAwake = true;
         public float pitch = 1f;
         public float volume = 1f;
-        [NonSerialized] bool playing;
-        [NonSerialized] float playStart;
 
-        public AudioClip clip { get { return clipRef; } set { clipRef = value; } }
+        public void Play() { }
 
-        public bool isPlaying
-        {
-            get { return playing && (loop || Time.time < playStart + (clipRef != null ? clipRef.length : 0f)); }
-        }
-
-        public void Play()
-        {
-            playing = true;
-            playStart = Time.time;
-        }
-
-        public void Stop() { playing = false; }
-
-        void OnEnable()
-        {
-            if (playOnAwake && clipRef != null)
-                Play();
-        }
+        public void Stop() { }
     }
 
     public class ParticleSystem : Component

@@ -149,11 +149,6 @@ namespace UnityEngine
             invokes.RemoveAll(e => e.cancelled);
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invokes.Exists(e => !e.cancelled && ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-        }
-
         internal static void RunInvokes()
         {
             foreach (InvokeEntry e in invokes.ToArray())

@@ -105,9 +105,8 @@ namespace UnityEngine
                 return go.tr;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null)
-                        AddComponent(go, t);
+                if (go.GetComponent(req.m_Type0) == null)
+                    AddComponent(go, req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             if (c is MonoBehaviour)
                 Serialization.FillDefaults(c, 0);

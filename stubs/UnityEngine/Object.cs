@@ -20,8 +20,6 @@ namespace UnityEngine
 
         static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
 
-        public static implicit operator bool(Object o) { return !IsNull(o); }
-
         public static bool operator ==(Object a, Object b)
         {
             bool an = IsNull(a), bn = IsNull(b);
@@ -43,7 +41,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { Engine.Destroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
         public static Object Instantiate(Object original) { return Engine.Instantiate(original, null, false, false, Vector3.zero, Quaternion.identity); }
         public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, parent, false); }
@@ -52,9 +49,7 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Engine.Instantiate(original, parent, true, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Instantiate((Object)original, parent, instantiateInWorldSpace); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
         public static Object FindObjectOfType(Type type)
         {
@@ -97,8 +92,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -106,12 +99,6 @@ namespace UnityEngine
             tr = new Transform();
             Engine.Attach(this, tr);
             Engine.AddRoot(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-                AddComponent(t);
         }
 
         public Transform transform { get { return tr; } }
@@ -130,8 +117,6 @@ namespace UnityEngine
             selfActive = value;
             Engine.Refresh(this);
         }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType) { return Engine.AddComponent(this, componentType); }
@@ -161,21 +146,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            return components.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-        }
-
-        public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default(T);
-        }
-
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             foreach (Component c in GetComponentsInChildren<Component>(includeInactive))
@@ -203,17 +173,6 @@ namespace UnityEngine
             foreach (Transform child in go.tr.children)
                 CollectInChildren(child.gameObject, includeInactive, list);
         }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = tr; t != null; t = t.parentT)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null)
-                    return found;
-            }
-            return default(T);
-        }
     }
 
     public class Component : Object
@@ -224,20 +183,9 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go == null ? null : go.tr; } }
         public override string name { get { return go == null ? base.name : go.name; } set { if (go == null) base.name = value; else go.name = value; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
 
-        public bool CompareTag(string t) { return go.tag == t; }
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public T[] GetComponents<T>() { return go.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return go.GetComponents(type); }
-        public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return go.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
     }
 
     public class Behaviour : Component
@@ -275,17 +223,10 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(string methodName) { Scheduler.Stop(this, c => c.methodName == methodName); }
-        public void StopCoroutine(IEnumerator routine) { Scheduler.Stop(this, c => c.routine == routine); }
-        public void StopCoroutine(Coroutine routine) { Scheduler.Stop(this, c => c == routine); }
         public void StopAllCoroutines() { Scheduler.Stop(this, c => true); }
 
         public void Invoke(string methodName, float time) { Scheduler.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Scheduler.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Scheduler.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Scheduler.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return Scheduler.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Scheduler.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
     }
 
     public class BoxCollider : Collider
@@ -19,7 +18,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
     }
@@ -31,23 +29,9 @@ namespace UnityEngine
 
         public int value;
 
-        public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName ?? "\0"); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0)
-                    mask |= 1 << l;
-            }
-            return mask;
-        }
     }
 
     public static class Physics

@@ -17,7 +17,6 @@ namespace UnityEngine
             public string name;
             public string[] components;
             public int indent, line;
-            public Node parent;
             public GameObject go;
             public readonly List<Node> children = new List<Node>();
             public readonly List<Setting> settings = new List<Setting>();
@@ -106,8 +105,7 @@ namespace UnityEngine
                     name = (colon < 0 ? text : text.Substring(0, colon)).Trim(),
                     components = colon < 0 ? new string[0] : Array.FindAll(Array.ConvertAll(text.Substring(colon + 1).Split(','), s => s.Trim()), s => s.Length > 0),
                     indent = indent,
-                    line = i + 1,
-                    parent = owner
+                    line = i + 1
                 };
                 if (owner != null)
                     owner.children.Add(node);

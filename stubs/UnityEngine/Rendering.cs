@@ -6,11 +6,8 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         Material shared;
         [NonSerialized] bool ownMaterial;
-
-        public Material sharedMaterial { get { return shared; } set { shared = value; ownMaterial = false; } }
 
         // Like Unity: the first read gives this renderer its own copy of the shared material.
         public Material material
@@ -30,10 +27,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
+    public class Shader : Object { }
 
     public class Material : Object
     {
@@ -73,6 +67,5 @@ namespace UnityEngine
     {
         public string text = "";
         public int fontSize;
-        public Color color = Color.white;
     }
 }

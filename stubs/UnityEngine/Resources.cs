@@ -11,12 +11,9 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] data) { this.data = data; }
 
         public string text { get { return new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return data; } }
         public override string ToString() { return text; }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): the on-screen keyboard, completed by the host through current.Finish/Cancel.
 namespace UnityEngine
 {
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum TouchScreenKeyboardType { Default }
 
     public class TouchScreenKeyboard
     {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -35,10 +35,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls); } }
 
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 v = lp + lr * Vector3.Scale(ls, p);
@@ -50,9 +46,6 @@ namespace UnityEngine
             Vector3 v = parentT == null ? p : parentT.InverseTransformPoint(p);
             return Divide(Quaternion.Inverse(lr) * (v - lp), ls);
         }
-
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         static Vector3 Divide(Vector3 v, Vector3 s)
         {
@@ -104,16 +97,7 @@ namespace UnityEngine
             Engine.Refresh(go);
         }
 
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 
         public void Rotate(Vector3 eulers, Space relativeTo)
@@ -164,19 +148,6 @@ namespace UnityEngine
         }
 
         public Transform FindChild(string path) { return Find(path); }
-
-        public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentT == null)
-                return;
-            parentT.children.Remove(this);
-            parentT.children.Insert(Math.Max(0, Math.Min(index, parentT.children.Count)), this);
-        }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }

@@ -51,12 +51,6 @@ public class tk2dBaseSprite : MonoBehaviour
     public void SetSprite(int newSpriteId) { id = newSpriteId; }
     public bool SetSprite(string name) { id = Collection.GetSpriteIdByName(name); return true; }
 
-    public void SetSprite(tk2dSpriteCollectionData newCollection, int newSpriteId)
-    {
-        collection = newCollection;
-        id = newSpriteId;
-    }
-
     public bool SetSprite(tk2dSpriteCollectionData newCollection, string name)
     {
         collection = newCollection;
