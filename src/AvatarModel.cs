@@ -187,8 +187,8 @@ public class AvatarModel : Singleton<AvatarModel>, ISavable<ISavableGlobal>, ISe
                 // Reruns the stage check so avatars earned by progress count as unlocked. The
                 // argument is not read.
                 StageChangedHandler(StageType.Main);
-                // Assumes the server's ID is in the doc. The indexer throws for any other ID.
-                if (allAvatarInfos[serverCurrentAvatar].isUnlocked)
+                // An ID that is not in the doc falls back to the default avatar, as a locked one does.
+                if (allAvatarInfos.ContainsKey(serverCurrentAvatar) && allAvatarInfos[serverCurrentAvatar].isUnlocked)
                 {
                     currentAvatar = serverCurrentAvatar;
                 }
@@ -231,7 +231,7 @@ public class AvatarModel : Singleton<AvatarModel>, ISavable<ISavableGlobal>, ISe
                 if (extraPlayerAvatarString != null)
                 {
                     AvatarID extraPlayerAvatar = extraPlayerAvatarString.GetEnum<AvatarID>();
-                    if (extraPlayerAvatar != AvatarID.None && !allAvatarInfos[extraPlayerAvatar].isUnlocked)
+                    if (extraPlayerAvatar != AvatarID.None && allAvatarInfos.ContainsKey(extraPlayerAvatar) && !allAvatarInfos[extraPlayerAvatar].isUnlocked)
                     {
                         UnlockAvatar(extraPlayerAvatar);
                     }

@@ -112,7 +112,7 @@ public class ShopPanelScript : PanelScript
     public void Init()
 	{
 		SetTitle("SHOP_TITLE");
-		SetTitle("SHOP_DESC");
+		SetMessage("SHOP_DESC");
 		LanguageChangedHandler(LocalizationModel.currentLanguage);
 		Singleton<PlayerModel>.instance.DiamondChangedDelegate += DiamondChangedHandler;
 		itemBuyButton.OnClick += BuyItemHandler;
@@ -195,7 +195,7 @@ public class ShopPanelScript : PanelScript
 				shopPanelItems[i].collection = ShopCollection;
 				shopPanelItems[i].iconName = "ShopSkillPoint";
 			}
-			shopPanelItems[i].costText.text = "<sprite=\"textSprites\" index=0>" + shopItemInfo.cost; 
+			shopPanelItems[i].costText.text = shopItemInfo.itemsLeft <= 0 ? LocalizationModel.GetLocalizedString("SOLD_OUT") : "<sprite=\"textSprites\" index=0>" + shopItemInfo.cost; 
             // A type not listed above keeps the item's previous collection and icon.
             if (shopPanelItems[i].collection != null)
             {
@@ -333,7 +333,7 @@ public class ShopPanelScript : PanelScript
 	{
 		itemAnimationSprite.color = Color.white;
 		itemAnimationSprite.SetSprite(collection, iconPath);
-		itemAnimationSprite.transform.position = new Vector3(selectedItemPos.x, selectedItemPos.y + 1.765f, itemAnimationSprite.transform.position.z);
+		itemAnimationSprite.transform.localPosition = new Vector3(selectedItemPos.x, selectedItemPos.y + 1.765f, itemAnimationSprite.transform.localPosition.z);
 		// Rises 1 unit and moves 1 unit toward the camera over 1 s while fading out.
 		var to = itemAnimationSprite.transform.localPosition + new Vector3(0,1,-1);
 		GHTool.MoveToLocal(itemAnimationSprite.gameObject, to, 1, 0, LeanTweenType.linear);

@@ -335,7 +335,7 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 				{
 					// Responses may come back out of order, so an older, lower report never lowers
 					// progressReported.
-					if (currentTournament.progressReported < reportedStage) // If this is the higest-reported stage thus far, update what has been reported.
+					if (currentTournament != null && currentTournament.progressReported < reportedStage) // If this is the higest-reported stage thus far, update what has been reported.
 						currentTournament.progressReported = reportedStage;
 					
 					if (onSuccess != null)
@@ -395,8 +395,10 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 		// tokens the client is willing to give up.
 		PrizeInfo rankPrize = GetTournamentPrize(GetCurrentRank());
 
-        GHDebug.Log(rankPrize.equipmentCount);
-		List<int> equipmentTokensRemoved = EquipmentModel.instance.GetRemoveAbleList(rankPrize.equipmentCount);
+		// Without a known rank or a prize row for it, no backpack room is asked for.
+		int equipmentCount = rankPrize != null ? rankPrize.equipmentCount : 0;
+        GHDebug.Log(equipmentCount);
+		List<int> equipmentTokensRemoved = EquipmentModel.instance.GetRemoveAbleList(equipmentCount);
         
 		ServerAPI.TournamentClaimRewards(equipmentTokensRemoved, delegate (ServerResponse result) {
             ScreenBlocker.Remove(blockerID);
@@ -717,9 +719,9 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 			// then 2, then 1.
 			if (allPrizeInfos[bracketKey].Count < 1)
 			{
-				// This is the default if there' no others to try.
+				// This is the default if there' no others to try. Bracket 1 without rows gives its empty list.
 				if (tournamentBracket <= 1)
-					return ParsePrizeInfoDoc(tournamentType, 1);
+					return tournamentBracket < 1 ? ParsePrizeInfoDoc(tournamentType, 1) : allPrizeInfos[bracketKey];
 				return ParsePrizeInfoDoc(tournamentType, tournamentBracket-1);
 			}
 

@@ -32,6 +32,8 @@ public class WorldTests
 			new ServerShopItem { type = "equipment", item = "HatCrown", level = 1, cost = 300, countLeft = 1 });
 		ShopPanelScript panel = OpenShop();
 		Assert.True(panel.shopContentGO.activeSelf);
+		Assert.Equal(LocalizationModel.GetLocalizedString("SHOP_TITLE"), panel.title.text);
+		Assert.Equal(LocalizationModel.GetLocalizedString("SHOP_DESC"), panel.message.text);
 		Assert.Equal("ShopGoldenEgg", panel.shopPanelItems[3].itemIcon.CurrentSprite.name);
 
 		TestScene.Tap("Slot0");
@@ -154,10 +156,31 @@ public class WorldTests
 		RunTournament(1);
 		TournamentModel.instance.JoinTournament();
 		TestScene.Wait(0.1f);
+		bool saved = false;
+		TournamentModel.instance.UpdateProgress(40, false, () => saved = true);
 		TournamentModel.instance.RetireCurrentTournament();
 		Assert.Equal(TournamentStatus.Retired, TournamentModel.instance.tournamentStatus);
 		PassRealTime(1.1f);
+		Assert.True(saved);
 		Assert.Equal(TournamentStatus.None, TournamentModel.instance.tournamentStatus);
+	}
+
+	[Fact]
+	public void CollectingWithoutAKnownRankStillClaimsAndFreesTheScreen()
+	{
+		TestScene.Start();
+		RunTournament(1);
+		TournamentModel.instance.JoinTournament();
+		TestScene.Wait(0.1f);
+		GameServer.online = false;
+		PassRealTime(1.1f);
+		Assert.Equal(0, TournamentModel.instance.GetCurrentRank());
+		GameServer.online = true;
+		TournamentModel.instance.CollectReward();
+		TestScene.Wait(0.1f);
+		Assert.True(tk2dUIManager.Instance.InputEnabled);
+		Assert.Null(TournamentModel.instance.currentTournament);
+		Assert.Equal(3, PlayerModel.instance.skillPoints);
 	}
 
 	[Fact]
