@@ -223,7 +223,7 @@ public class Clan : IComparer<Clan>
     public List<string> GetTopTen()
     {
         List<string> sortedClanKeys = new List<string>();
-        int total = MemberCount >= 10 ? 10 : MemberCount;
+        int total = clanMembers.Count >= 10 ? 10 : clanMembers.Count;
         string lastTop = string.Empty;
         // Reset to -1 each pass so a member scoring 0 can still be picked.
         float currentTopScore = -1;

@@ -43,7 +43,7 @@ public class ClanChatPanel : PanelScript
     public GameObject scrollIndicator;
     Vector2 scrollBarPos = new Vector2(-7.2f, 4.948f);
     /// <summary>
-    /// Without a clan the panel destroys itself, yet the member request below still runs.
+    /// Without a clan the panel destroys itself and sends no member request.
     /// </summary>
     void Start()
     {
@@ -94,6 +94,7 @@ public class ClanChatPanel : PanelScript
         else
         {
             this.DestroyPanel();
+            return;
         }
 
         // A failed member fetch closes the panel; only leaders see the settings button.
@@ -322,6 +323,7 @@ public class ClanChatPanel : PanelScript
                 Singleton<ClanController>.instance.ClanGetNewMessages((clanMessageList) =>
                 {
                     this.ClanGetMessages_Callback(clanMessageList);
+                    StopCoroutine("RefreshMessages");
                     StartCoroutine("RefreshMessages");
                 });
             }

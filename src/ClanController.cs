@@ -82,10 +82,10 @@ public class ClanController : Singleton<ClanController>
 	/// </summary>
 	public void ClanCreate (string clanName, string clanDesc, bool isLocalClan,bool isPrivateClan,int stageReq,ClanIconID clanIconID, Action<bool> clanCreateCallback)
 	{
-		// This only logs; it does not return, so the diamond spend and the create request still go
-		// ahead while the player is in a clan.
+		// A player in a clan is stopped here, before any diamonds are spent or a request is sent.
 		if (Singleton<ClanModel>.instance.myClan != null) {
 			Debug.LogError ("Player already has a clan, can't create one until quit current clan!");
+			return;
 		}
 
 		int maxCost = ServerVarsModel.createClanCost;
@@ -185,14 +185,14 @@ public class ClanController : Singleton<ClanController>
 
 	/// <summary>
 	/// The clan data passed in by the caller becomes myClan as it is; nothing from the server reply
-	/// is merged in. ErrorCode is read without a null check on failure.
+	/// is merged in.
 	/// </summary>
 	bool ClanJoin_Callback(ServerResponse serverResponse, Clan clanData)
 	{
 		if (serverResponse.IsSuccess) {
 			Singleton<ClanModel>.instance.SetMyClan(clanData);
 		}
-		else if(serverResponse.ErrorCode.Equals("403")){ //Already in a clan error
+		else if(serverResponse.ErrorCode == "403"){ //Already in a clan error
 			ClanConflictSync();
 		} 
 		else {
@@ -251,7 +251,7 @@ public class ClanController : Singleton<ClanController>
 		else
 		{
 			//When the server returns 409 means the player is not in clan, so we clear the clan immediately
-			if(response.ErrorCode.Equals("409"))	Singleton<ClanModel>.instance.ClearClanFully(true);
+			if(response.ErrorCode == "409")	Singleton<ClanModel>.instance.ClearClanFully(true);
 			// Null here, rather than an empty dictionary, tells callers the request failed.
 			returnMembers = null;
 		}
@@ -259,12 +259,12 @@ public class ClanController : Singleton<ClanController>
 	}
 
 	/// <summary>
-	/// With no clan and a callback, the callback gets false, but the request is still sent. The
-	/// response handler then uses myClan, which would be null.
+	/// With no clan and a callback, the callback gets false and no request is sent.
 	/// </summary>
 	public void ClanEquipmentList(Action<bool> callback){
 		if (Singleton<ClanModel>.instance.myClan == null && callback != null) {
 			callback (false);
+			return;
 		}
 		ServerAPI.ClanEquipmentList ((response) => {
 			if (response.IsSuccess) {
@@ -308,7 +308,7 @@ public class ClanController : Singleton<ClanController>
 		}
 		//When the server returns 409 means the player is not in clan, so we clear the clan immediately
 		else{
-			if(response.ErrorCode.Equals("409"))	Singleton<ClanModel>.instance.ClearClanFully(true);
+			if(response.ErrorCode == "409")	Singleton<ClanModel>.instance.ClearClanFully(true);
 		}
 
 		return response.IsSuccess;
@@ -635,10 +635,10 @@ public class ClanController : Singleton<ClanController>
 	/// </summary>
 	public void ClanRefreshCode(Action<string> completionCallback)
 	{
-		// Only the refresh flag and the current description and privacy matter here. The stage
+		// Only the refresh flag and the current description, locality and privacy matter here. The stage
 		// requirement of 0 and icon of 1 are passed as given, and the cached clan is not updated
 		// with them.
-		ServerAPI.ClanConfigure (Singleton<ClanModel>.instance.myClan.description, 0, Singleton<ClanModel>.instance.myClan.isGlobalClan, Singleton<ClanModel>.instance.myClan.isPrivateClan, true, 1, (response) => completionCallback(ClanRefreshCode_Callback(response)));
+		ServerAPI.ClanConfigure (Singleton<ClanModel>.instance.myClan.description, 0, !Singleton<ClanModel>.instance.myClan.isGlobalClan, Singleton<ClanModel>.instance.myClan.isPrivateClan, true, 1, (response) => completionCallback(ClanRefreshCode_Callback(response)));
 	}
 
 	string ClanRefreshCode_Callback(ServerResponse response)

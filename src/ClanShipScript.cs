@@ -45,6 +45,12 @@ public class ClanShipScript : MonoBehaviour {
 		StartCoroutine("BobShipUpAndDown");
 	}
 
+	void OnEnable() {
+		// An exit deactivates the ship and ends its drain; crates still queued fire once it is back.
+		if (cratesLeft.Count > 0)
+			StartCoroutine("SpawnCrates");
+	}
+
 	/// <summary>
 	/// Entering or already entered is a no-op; an exit in progress is stopped and reversed from the
 	/// ship's current spot.
@@ -157,7 +163,7 @@ public class ClanShipScript : MonoBehaviour {
 	private IEnumerator ClanShipEnterScreen() {
 		state = ClanShipStates.ENTERING;
 		if (GameController.isGameLoaded) {
-			clanShipQTELoop = Singleton<AudioController>.instance.PlaySound(SoundEnum.ClanShipEnter, 
+			Singleton<AudioController>.instance.PlaySound(SoundEnum.ClanShipEnter, 
 				AudioGroupEnum.SoundEffects, 1f);
 		}
 		if(!bobbing)
@@ -323,10 +329,13 @@ public class ClanShipScript : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Kicks shipCenter up and left by 0.1 and eases it back over 0.3 s.
+	/// Kicks shipCenter up and left by 0.1 and eases it back over 0.3 s; a shot fired while the ship
+	/// enters or exits leaves its move alone.
 	/// </summary>
 	private IEnumerator Recoil()
 	{
+		if (state == ClanShipStates.ENTERING || state == ClanShipStates.EXITING)
+			yield break;
 		Vector3 recoilVec = new Vector3(-.1f, .1f, 0f);
 		Vector3 orgShipCenter = shipCenter;
 		Vector3 newShipVec = shipCenter + recoilVec;

@@ -70,6 +70,21 @@ public class ActionTests
 		Assert.Single(ClanShipController.instance.cratesOnScreen);
 		TestScene.Wait(0.6f);
 		Assert.Equal(2, ClanShipController.instance.cratesOnScreen.Count);
+
+		// A crate fired as the ship comes in leaves it at its spot; crates still queued when it leaves fire once it is back.
+		ClanShipController.instance.EnterClanShip();
+		TestScene.Wait(0.8f);
+		ClanShipController.instance.AddMakeItRainClanCrate(true, "Bob");
+		TestScene.Wait(2f);
+		Assert.Equal(new Vector3(-4.91f, 5.36f, 0f), ClanShipController.instance.clanShip.shipCenter);
+		for (int i = 0; i < 6; i++)
+			ClanShipController.instance.AddMakeItRainClanCrate(true, "Bob");
+		ClanShipController.instance.ExitClanShip();
+		TestScene.Wait(3f);
+		Assert.False(ClanShipController.instance.clanShip.gameObject.activeSelf);
+		ClanShipController.instance.EnterClanShip();
+		TestScene.Wait(4f);
+		Assert.Equal(9, ClanShipController.instance.cratesOnScreen.Count);
 	}
 
 	[Fact]

@@ -29,6 +29,8 @@ public class ClansTests
 		ClanController.instance.ClanSearch(list => found = list);
 		TestScene.Wait(0.1f);
 		Assert.Contains(found, c => c.name == "Blades" && c.clanIconID == ClanIconID.ClanIcon2);
+		// A listed clan knows its member count but not its members, so it has no top ten.
+		Assert.Empty(found.Single(c => c.name == "Blades").GetTopTen());
 
 		TestScene.Restart(save);
 		TestScene.Wait(0.5f);
