@@ -273,8 +273,12 @@ public class ActiveSkillButton : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		// Unsubscribes only these handlers; the game, skill tree and bonus subscriptions made in
-		// Awake stay in place.
+		// Unsubscribes every handler added in Awake.
+		Singleton<GameController>.instance.GameLoadedDelegate -= Init;
+		Singleton<GameController>.instance.GameResumeDelegate -= Resume;
+		Singleton<GameController>.instance.GameResetDelegate -= Init;
+		Singleton<SkillTreeModel>.instance.SkillTreeSkillChangedDelegate -= SkillTreeChanged;
+		Singleton<BonusModel>.instance.bonusUpdatedDelegate -= BonusUpdatedHandler;
 		Singleton<MenuBar>.instance.ClosedScrollListDelegate -= ClosedScrollListHandler;
 		this.button.OnRelease -= ActiveSkillButtonPressed;
 		Singleton<ActiveSkillModel>.instance.skillStatusChangedDelegate -= ActiveSkillStatusChangedHandler;

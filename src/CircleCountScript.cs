@@ -37,9 +37,9 @@ public class CircleCountScript : MonoBehaviour
 
     public void ShowExclamation()
     {
-        // The "!" is overwritten at once by the count text, since UpdateText follows.
-        numberText.SetText("!");
+        // UpdateText runs first, so the "!" replaces the count text instead of being overwritten.
         UpdateText();
+        numberText.SetText("!");
     }
 
     /// <summary>

@@ -83,15 +83,15 @@ public class CircleSkillFiller : MonoBehaviour
         var overrideRotate = 360 * percentage;
         var isOver50 = overrideRotate > 180;
         overrideRotate = isOver50 ? 180 : overrideRotate;
-        var overrideRotate2 = isOver50 ? 360 - overrideRotate : 0;
+        var overrideRotate2 = isOver50 ? 360 * percentage - 180 : 0;
 
         if (overrideRotate > 0)
         {
             skillSemiCircle1.transform.rotation = Quaternion.Euler(-Vector3.forward * overrideRotate);
         }
 
-        // The first half only rotates when under halfway; each half takes half of duration,
-        // whatever percentage is.
+        // The first half only rotates when under halfway, and then each half takes half of
+        // duration; past halfway the second half takes all of it.
         if (!isOver50)
         {
             GHTool.Rotate(skillSemiCircle1, skillSemiCircle1.transform.rotation.eulerAngles, Vector3.forward * 180, duration / 2);
@@ -107,9 +107,9 @@ public class CircleSkillFiller : MonoBehaviour
         {
             blockerSemiCircle.transform.rotation = Quaternion.Euler(-Vector3.forward * overrideRotate2);
         }
-        GHTool.Rotate(blockerSemiCircle, blockerSemiCircle.transform.rotation.eulerAngles, Vector3.forward * 180, duration / 2);
+        GHTool.Rotate(blockerSemiCircle, blockerSemiCircle.transform.rotation.eulerAngles, Vector3.forward * 180, isOver50 ? duration : duration / 2);
 
-        yield return new WaitForSeconds(duration / 2);
+        yield return new WaitForSeconds(isOver50 ? duration : duration / 2);
 
         // Only cooldown restores the icon from grey once the sweep ends.
         if(!isFill)

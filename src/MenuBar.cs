@@ -47,19 +47,20 @@ public class MenuBar : Singleton<MenuBar>
 	public Action<Tab> ClosedScrollListDelegate;
 
 	public Tab activeTab { get; private set; }
+	private Action closeReleased, tab1Released, tab2Released, tab3Released, tab4Released, tab5Released, tab6Released;
 
 	void Awake()
 	{
 		Singleton<GameController>.instance.GameLoadedDelegate += GameLoadedHandler;
 
 		//add button listeners
-		closeScrollListButton.OnRelease += () => { SwitchTab(Tab.Closed); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
-		tab1TabButton.OnRelease += () => { SwitchTab(Tab.TabPlayer); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
-		tab2TabButton.OnRelease += () => { SwitchTab(Tab.TabHelper); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
-		tab3TabButton.OnRelease += () => { SwitchTab(Tab.TabEquipment); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
-		tab4TabButton.OnRelease += () => { SwitchTab(Tab.TabPet); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
-		tab5TabButton.OnRelease += () => { SwitchTab(Tab.TabArtifact); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
-		tab6TabButton.OnRelease += () => { SwitchTab(Tab.TabPerk); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		closeScrollListButton.OnRelease += closeReleased = () => { SwitchTab(Tab.Closed); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		tab1TabButton.OnRelease += tab1Released = () => { SwitchTab(Tab.TabPlayer); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		tab2TabButton.OnRelease += tab2Released = () => { SwitchTab(Tab.TabHelper); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		tab3TabButton.OnRelease += tab3Released = () => { SwitchTab(Tab.TabEquipment); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		tab4TabButton.OnRelease += tab4Released = () => { SwitchTab(Tab.TabPet); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		tab5TabButton.OnRelease += tab5Released = () => { SwitchTab(Tab.TabArtifact); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
+		tab6TabButton.OnRelease += tab6Released = () => { SwitchTab(Tab.TabPerk); if(ClosedScrollListDelegate != null) ClosedScrollListDelegate(activeTab); };
 
 		ClearNotificationCount(Tab.TabArtifact);
 		ClearNotificationCount(Tab.TabEquipment);
@@ -80,13 +81,14 @@ public class MenuBar : Singleton<MenuBar>
 
 	void OnDestroy()
 	{
-		closeScrollListButton.OnRelease -= () => { SwitchTab(Tab.Closed); };
-		tab1TabButton.OnRelease -= () => { SwitchTab(Tab.TabPlayer); };
-		tab2TabButton.OnRelease -= () => { SwitchTab(Tab.TabHelper); };
-		tab3TabButton.OnRelease -= () => { SwitchTab(Tab.TabEquipment); };
-		tab4TabButton.OnRelease -= () => { SwitchTab(Tab.TabPet); };
-		tab5TabButton.OnRelease -= () => { SwitchTab(Tab.TabArtifact); };
-		tab6TabButton.OnRelease -= () => { SwitchTab(Tab.TabPerk); };
+		Singleton<GameController>.instance.GameLoadedDelegate -= GameLoadedHandler;
+		closeScrollListButton.OnRelease -= closeReleased;
+		tab1TabButton.OnRelease -= tab1Released;
+		tab2TabButton.OnRelease -= tab2Released;
+		tab3TabButton.OnRelease -= tab3Released;
+		tab4TabButton.OnRelease -= tab4Released;
+		tab5TabButton.OnRelease -= tab5Released;
+		tab6TabButton.OnRelease -= tab6Released;
 	}
 
 	void GameLoadedHandler()
@@ -112,7 +114,7 @@ public class MenuBar : Singleton<MenuBar>
 	public void SwitchTab(Tab newTab, bool useAnimation = true)
 	{
 		// A sound plays only for an animated change. Re-tapping the open tab gives no sound here,
-		// but the recursive close call plays Unavailable.
+		// but the recursive close call plays Unavailable when animated.
 		if(useAnimation && newTab != activeTab)
 		{
 			if(newTab == Tab.Closed || newTab == 0)
@@ -185,7 +187,7 @@ public class MenuBar : Singleton<MenuBar>
 			else
 			{
 				//close this tab/reopen it
-				SwitchTab(Tab.Closed);
+				SwitchTab(Tab.Closed, useAnimation);
 				return;
 			}
 		}

@@ -140,6 +140,7 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
     /// </summary>
     public void LoadFromSaveDict(SaveDict<ISavableGlobal> saveDict) {
         improvementBonus = 1;
+        improvementIndex = 0;
         gold = saveDict.GetValueOrDefault("gold", 0.0);
         manaPotionRecievedLocal = saveDict.GetValueOrDefault("manaPotionRecievedLocal", 0);
         manaPotionRecievedServer = saveDict.GetValueOrDefault("manaPotionRecievedServer", 0);
@@ -195,7 +196,7 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
         lastSkillPointsCollectedStage = GHTool.GetValueOrDefault("max_skill_point_stage", saveDict, (int)lastSkillPointsCollectedStage);
         // Don't sync skill points here because player might be in the middle of using them.
 
-        diamondMaxFairy = sd.GetValueOrDefault("fairy_diamonds_max", 0);
+        diamondMaxFairy = sd.GetValueOrDefault("fairy_diamonds_max", (int)diamondMaxFairy);
 
         // Player history stuff
         currentDialogueProgressIndex = sd.GetValueOrDefault("currentDialogueProgressIndex", (int)currentDialogueProgressIndex);
@@ -246,6 +247,7 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 		OptionsController.instance.UpgradeAmountChangedDelegate -= UpgradeAmountChangedHandler;
 		ActiveSkillModel.instance.skillLevelChangedDelegate -= SkillLevelChangedHandler;
 		PrestigeModel.instance.prestigeDelegate -= PrestigeHandler;
+		HelperModel.instance.AllHelperDPSChangedDelegate -= HelperDPSChangedHandler;
 	}
 
 	void BonusModelLoadedHandler()
@@ -1272,9 +1274,9 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 
     // Used for displaying average hit;
     public double GetPlayerDamageWithAverageCrit() {
-        // The average hit with crits included. With a 10% chance and multipliers from 2 to 4, it
-        // is currentDamage * (1 + 0.1 * 3) = 1.3 times.
-        return currentDamage * (1 + (critChance * (critMaxMult + critMinMult) / 2));
+        // The average hit with crits included; a crit replaces the normal hit. With a 10% chance and
+        // multipliers from 2 to 4, it is currentDamage * (1 + 0.1 * (3 - 1)) = 1.2 times.
+        return currentDamage * (1 + (critChance * ((critMaxMult + critMinMult) / 2 - 1)));
     }
 
     public double GetMagicDamage()

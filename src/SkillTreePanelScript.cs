@@ -150,11 +150,14 @@ public class SkillTreePanelScript : PanelScript {
 				int screenBlockerID = ScreenBlocker.Add(30);
 				ServerAPI.ResetSkillTree(delegate(ServerResponse response) {
 					ScreenBlocker.Remove(screenBlockerID);
+					canCallServer = true; //StopAllCoroutines above may have stopped a send that set this false
 					//Success
 					if(response.IsSuccess){
 						StartCoroutine(ResetBlinkAnim());
 						Singleton<PlayerModel>.instance.SpendDiamonds(diamondCost,DiamondTransactionType.Server);
 						Singleton<PlayerModel>.instance.SyncSkillPoints(response.GetData()); //Update SP
+						ClearCurrentUpgradedTimes(); //Upgrades not yet sent are undone by the reset
+						spentPointsServer = 0;
 						Singleton<SkillTreeModel>.instance.ResetSkills(); //Update Model
 						UpdatePlayerPointText();
 
@@ -234,11 +237,12 @@ public class SkillTreePanelScript : PanelScript {
 	/// </summary>
 	public void CallServer(){
 		StopCoroutine("WaitForNextServerCall");
+		isWaiting = false;
 		if(canCallServer){
 			StartCoroutine(LaunchServerCall());
 		}
 		else if(isWaiting == false){
-			StartCoroutine(WaitForNextServerCall());
+			StartCoroutine("WaitForNextServerCall");
 		}
 	}
 
@@ -295,7 +299,7 @@ public class SkillTreePanelScript : PanelScript {
 				}
 
 				//Checks for enough skill points
-				if(Singleton<PlayerModel>.instance.SpendSkillPoints(talentInfo.unlockCost) && (Singleton<SkillTreeModel>.instance.GetSkillCapped(currentSelectedSkill.skillTreeID) == false)){ //Spend Skillpoints
+				if((Singleton<SkillTreeModel>.instance.GetSkillCapped(currentSelectedSkill.skillTreeID) == false) && Singleton<PlayerModel>.instance.SpendSkillPoints(talentInfo.unlockCost)){ //Spend Skillpoints
 
 					// Running total not yet confirmed by the server. It is refunded if the request
 					// fails.

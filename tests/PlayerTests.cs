@@ -26,6 +26,14 @@ public class PlayerTests
 		Assert.Equal(1000 - cost, (double)Player.gold, 6);
 		Assert.False(Player.SpendGold(1000));
 		Assert.Equal(1000 - cost, (double)Player.gold, 6);
+		Player.AddGold(100000);
+		for (int i = 0; i < 8; i++) Player.Upgrade();
+		Assert.Equal(10, (int)Player.level);
+		double damage = Player.currentDamage;
+		SaveDict<ISavableGlobal> save = new SaveDict<ISavableGlobal>();
+		Player.SaveToSaveDict(save);
+		Player.LoadFromSaveDict(save);
+		Assert.Equal(damage, (double)Player.currentDamage);
 	}
 
 	[Fact]
@@ -109,6 +117,13 @@ public class PlayerTests
 		skills = ActiveSkillModel.instance;
 		Assert.Equal(SkillStatus.Active, skills.GetSkillInfo(ActiveSkillID.TapBoost).status);
 		Assert.Equal("00:26", TestScene.Find("TapBoostButton/circSkillFiller/timerText").GetComponent<tk2dTextMesh>().text);
+		TestScene.Wait(15);
+		TestScene.Restart(save);
+		skills = ActiveSkillModel.instance;
+		Transform blocker = TestScene.Find("TapBoostButton").GetComponent<ActiveSkillButton>().circSkillFiller.blockerSemiCircle.transform;
+		Assert.InRange(blocker.eulerAngles.z, 300f, 340f);
+		TestScene.Wait(8);
+		Assert.NotNull(TestScene.Find("TapBoostButton/circSkillFiller/timerText"));
 		TestScene.Wait(28);
 		Assert.Equal(SkillStatus.OnCooldown, skills.GetSkillInfo(ActiveSkillID.TapBoost).status);
 		Assert.Equal(1.0, BonusModel.instance.GetBonus(BonusType.TapDamage));
@@ -158,6 +173,28 @@ public class PlayerTests
 		Assert.Equal(2, SkillTreeModel.instance.GetTalentLevel(TalentID.ManaPoolBoost));
 		Assert.Equal(GameServer.state.player.skillPointsReceived - GameServer.state.player.skillPointsSpent, Player.skillPoints);
 		Assert.Equal(10.0, BonusModel.instance.GetBonus(BonusType.ManaPoolCap));
+		TestScene.Tap("Talents/TapDamageBoost");
+		TestScene.Wait(2);
+		TestScene.Tap("UpgradeButton");
+		for (int i = 0; i < 30 && !GameServer.state.talentLevels.ContainsKey("TapDamageBoost"); i++) TestScene.Wait(1f / 30f);
+		TestScene.Find("Talents/FireTapSkillBoost").GetComponent<tk2dUIItem>().SimulateTap();
+		TestScene.Tap("UpgradeButton");
+		TestScene.Wait(3);
+		Assert.Equal(1, SkillTreeModel.instance.GetTalentLevel(TalentID.FireTapSkillBoost));
+	}
+
+	[Fact]
+	public void UpgradeOnATalentThatTheClosedPanelCappedKeepsThePoints()
+	{
+		TestScene.Start();
+		OpenSkillTree(45);
+		for (int i = 0; i < 4; i++) TestScene.Tap("UpgradeButton");
+		TestScene.Find("SkillTreePanel/CloseButton").GetComponent<tk2dUIItem>().SimulateTap();
+		PanelModel.instance.CreateSkillTreePanel(0);
+		TestScene.Wait(0.1f);
+		Assert.Equal(4, SkillTreeModel.instance.GetTalentLevel(TalentID.TapDamageBoost));
+		TestScene.Tap("UpgradeButton");
+		Assert.Equal(1, Player.skillPoints);
 	}
 
 	[Fact]

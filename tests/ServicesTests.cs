@@ -213,6 +213,8 @@ public class ServicesTests
 		Assert.Equal("99", counter.numberText.text);
 		counter.Decrease(200);
 		Assert.Equal("0", counter.numberText.text);
+		counter.ShowExclamation();
+		Assert.Equal("!", counter.numberText.text);
 	}
 
 	[Fact]
