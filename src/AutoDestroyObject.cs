@@ -98,7 +98,7 @@ public class AutoDestroyObject : MonoBehaviour
         // spawn a gameobject if needed (ex: bg coin particle)
         if (spawnGameObjectOnDestroy != null)
         {
-            GameObject coinPS = (UnityEngine.GameObject)Instantiate(spawnGameObjectOnDestroy);
+            GameObject coinPS = Instantiate(spawnGameObjectOnDestroy);
             coinPS.gameObject.transform.position = this.gameObject.transform.position;
         }
 

@@ -17,7 +17,7 @@ public class AvatarSelectRowScript : MonoBehaviour
     {
         for (int i = 0; i < NUMBER_OF_ITEMS; i++)
         {
-            GameObject avatarSelectIconGameObject = GameObject.Instantiate(this.avatarSelectIconPrefab) as GameObject;
+            GameObject avatarSelectIconGameObject = GameObject.Instantiate(this.avatarSelectIconPrefab);
             avatarSelectIconGameObject.transform.SetParent(container);
             // x runs from -4.7 for the first cell to 4.75 for the tenth, 1.05 apart.
             avatarSelectIconGameObject.transform.localPosition = new Vector3(-4.7f + i * SPACE_BETWEEN_ITEMS, 0, 0);

@@ -884,7 +884,7 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 			// from before this reward.
 			if (DiamondChangedDelegate != null) DiamondChangedDelegate(Diamonds);
 			
-			int pfCount = (int)Mathf.Floor((float)(int)(Math.Log10(iAmount) * 5)) + 1;
+			int pfCount = (int)Mathf.Floor((int)(Math.Log10(iAmount) * 5)) + 1;
 			int diamondCap = 25;
 			pfCount = Mathf.Clamp(pfCount, 1, diamondCap);
 			int amountPerDiamond = iAmount / pfCount;
