@@ -60,9 +60,9 @@ public class CoinsQueue : DroppedItemQueue {
 		if (totalAmount < itemsToSpawn)
 			itemsToSpawn = (int)totalAmount;
 		// z jitter of up to 0.4 stops coins dropped together from z-fighting.
-		float xx = Random.Range (0, 400) * .001f;
+		float zJitter = Random.Range (0, 400) * .001f;
 		Vector3 spawnPos = Singleton<PlayerController>.instance.playerSprite.transform.position + new Vector3(0f,1f,0f);
-		spawnPos.z = -16f + xx;
+		spawnPos.z = -16f + zJitter;
 		Vector3 goalPos = new Vector3 (instance.coinCounterPosHUD.x, instance.coinCounterPosHUD.y, -21f);
 		DroppedItem[] items = DropItemHelper(instance, totalAmount, itemsToSpawn, spawnPos, goalPos, DroppedItemType.coin);
 		foreach(CoinDroppedItem coinItem in items) {
@@ -72,9 +72,9 @@ public class CoinsQueue : DroppedItemQueue {
 	}
 
 	public static void DropInGame(double totalAmount, Vector3 spawnPos, int _itemsToSpawn = 1) {
-		float xx = Random.Range (0, 400) * .001f;
+		float zJitter = Random.Range (0, 400) * .001f;
 		Vector3 pos = spawnPos;
-		pos.z = -16f + xx;
+		pos.z = -16f + zJitter;
 		Vector3 goalPos = new Vector3 (instance.coinCounterPosHUD.x, instance.coinCounterPosHUD.y, -21f);
 		int itemsToSpawn = _itemsToSpawn;
 		if (totalAmount < itemsToSpawn)
@@ -89,13 +89,13 @@ public class CoinsQueue : DroppedItemQueue {
 	}
 
 	public static void DropBigInGame(double totalAmount, Vector3 spawnPos = default(Vector3), int _itemsToSpawn = 1) {
-		float xx = Random.Range (0, 400) * .001f;
+		float zJitter = Random.Range (0, 400) * .001f;
 		Vector3 pos = spawnPos;
 		// A caller passing the origin as spawnPos also falls back to the player's position, since
 		// it equals the default.
 		if (pos == default(Vector3))
 			pos = Singleton<PlayerController>.instance.playerSprite.transform.position;
-		pos.z = -16f + xx;
+		pos.z = -16f + zJitter;
 		int itemsToSpawn = _itemsToSpawn;
 		if (totalAmount < itemsToSpawn)
 			itemsToSpawn = (int)totalAmount;
@@ -120,9 +120,9 @@ public class CoinsQueue : DroppedItemQueue {
 		// Only coins still on the ground show a floating value when collected; coins already in
 		// flight do not.
 		if (droppedItem.IsOnGround()) {
-			float xx = Random.Range (0f, 100f) * .0001f;
+			float zJitter = Random.Range (0f, 100f) * .0001f;
 			Vector3 pos = droppedItem.transform.position;
-			pos.z = -27f + xx;
+			pos.z = -27f + zJitter;
 			FadingTextQueue.ShowText (droppedItem.value, pos, GHtk2dFont.TitanOrange, Color.white, 1.1f, .25f, 3f);
 		}
 		Singleton<PlayerModel>.instance.AddGold (droppedItem.value);
@@ -136,13 +136,13 @@ public class CoinsQueue : DroppedItemQueue {
 		if (!isHUD) {
 			// Vertical offset of 0 to 1.4 staggers the floating text of coins picked up together.
 			float randomPixel = Random.Range (0, 15) * .1f;
-			Vector3 pos1 = droppedItem.transform.localPosition + new Vector3 (0f, randomPixel, 0f);
-			pos1.z = -27f;
-			FadingTextQueue.ShowText (droppedItem.value, pos1, GHtk2dFont.TitanOrange, Color.white, 1.1f, .25f, 3f);
+			Vector3 textPos = droppedItem.transform.localPosition + new Vector3 (0f, randomPixel, 0f);
+			textPos.z = -27f;
+			FadingTextQueue.ShowText (droppedItem.value, textPos, GHtk2dFont.TitanOrange, Color.white, 1.1f, .25f, 3f);
 
-			float xx = Random.Range (0f, 100f) * .0001f;
+			float zJitter = Random.Range (0f, 100f) * .0001f;
 			Vector3 pos = droppedItem.transform.localPosition;
-			pos.z = -21f + xx;
+			pos.z = -21f + zJitter;
 			droppedItem.transform.localPosition = pos;
 		}
 	}
