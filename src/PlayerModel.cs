@@ -888,14 +888,14 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 			int diamondCap = 25;
 			pfCount = Mathf.Clamp(pfCount, 1, diamondCap);
 			int amountPerDiamond = iAmount / pfCount;
-			int amount1 = amountPerDiamond * pfCount;
-			int amount2 = iAmount - amount1;
+			int splitAmount = amountPerDiamond * pfCount;
+			int remainderAmount = iAmount - splitAmount;
 
 			Vector3 worldPos = uiPosition;
 			// Fixed depth for the flying diamonds.
 			worldPos.z = -26f;
-			DiamondsQueue.FlyInHUD(amount1, worldPos, iDiamondTransactionType, pfCount);
-			DiamondsQueue.FlyInHUD(amount2, worldPos, iDiamondTransactionType, 1);
+			DiamondsQueue.FlyInHUD(splitAmount, worldPos, iDiamondTransactionType, pfCount);
+			DiamondsQueue.FlyInHUD(remainderAmount, worldPos, iDiamondTransactionType, 1);
 		}
 		else if (iAmount < 0 && GameModel.isTestMode)
 		{
@@ -1364,19 +1364,19 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 			GHDebug.LogError("Can't load PlayerLayout.json");
 		}
 		
-		var jsonString = MiniJSON.Json.Deserialize(layoutJSON.ToString()) as Dictionary<string, object>;
+		var layoutDict = MiniJSON.Json.Deserialize(layoutJSON.ToString()) as Dictionary<string, object>;
 		
-		foreach (var kvp in jsonString)
+		foreach (var kvp in layoutDict)
 		{
 			if (kvp.Key != "meta")
 			{
 				var layoutSet = kvp.Value as Dictionary<string,object>;
 					
-				foreach(var kvp2 in layoutSet)
+				foreach(var frameEntry in layoutSet)
 				{
 					// The part of the key before the first dot is used as the layout name. A key
 					// without a dot makes IndexOf return -1 and Substring throw.
-					var name = kvp2.Key.Substring(0, kvp2.Key.IndexOf('.'));
+					var name = frameEntry.Key.Substring(0, frameEntry.Key.IndexOf('.'));
 					//Hacky and can break when new layout is introduced
 					var ec = EquipmentCategory.None;
 					if (name.Contains("Scarf") || name.Contains("Neck"))
@@ -1403,7 +1403,7 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 					{
 						GHDebug.LogError(name + " doesnt fit in any Category");
 					}
-              		var frameSet = kvp2.Value as Dictionary<string,object>;
+              		var frameSet = frameEntry.Value as Dictionary<string,object>;
               		
               		var rotated = (bool) frameSet["rotated"];
               		var frame = frameSet["frame"] as Dictionary<string, object>;
@@ -1462,18 +1462,18 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 		InfoDoc _doc = InfoDocs.GetInfoDoc("PlayerImprovementsInfo");
 		for (int i=0;i<_doc.GetRowCount();++i)
 		{
-			var col1 = 0;
-			var col2 = 0f;
+			var improvementLevel = 0;
+			var improvementAmount = 0f;
 			
 			// Rows missing a level or an amount are skipped. The two lists stay index-aligned.
-			var readSuccess1 = _doc.TryGetCell<int>(i, "Level", out col1);
+			var readSuccess1 = _doc.TryGetCell<int>(i, "Level", out improvementLevel);
 			if (!readSuccess1) continue;
 			
-			var readSuccess2 = _doc.TryGetCell<float>(i, "Amount", out col2);
+			var readSuccess2 = _doc.TryGetCell<float>(i, "Amount", out improvementAmount);
 			if (!readSuccess2) continue;
 			
-			improvementLevels.Add(col1);
-			improvementAmounts.Add(col2);
+			improvementLevels.Add(improvementLevel);
+			improvementAmounts.Add(improvementAmount);
 		}
 	}
 	
