@@ -1466,11 +1466,9 @@ public class PlayerModel: Singleton<PlayerModel>, ISavable<ISavableGlobal>, ISav
 			var improvementAmount = 0f;
 			
 			// Rows missing a level or an amount are skipped. The two lists stay index-aligned.
-			var readSuccess1 = _doc.TryGetCell<int>(i, "Level", out improvementLevel);
-			if (!readSuccess1) continue;
+			if (!_doc.TryGetCell<int>(i, "Level", out improvementLevel)) continue;
 			
-			var readSuccess2 = _doc.TryGetCell<float>(i, "Amount", out improvementAmount);
-			if (!readSuccess2) continue;
+			if (!_doc.TryGetCell<float>(i, "Amount", out improvementAmount)) continue;
 			
 			improvementLevels.Add(improvementLevel);
 			improvementAmounts.Add(improvementAmount);
