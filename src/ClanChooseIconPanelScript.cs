@@ -34,9 +34,9 @@ public class ClanChooseIconPanelScript:PanelScript
 	/// </summary>
 	public virtual void SpawnListItems (ClanIconID currentSelectedIconID, Action<ClanIconID> clanIconClickedAction)
 	{
-		ClanIconID[] equipments = (ClanIconID[])Enum.GetValues (typeof(ClanIconID));
+		ClanIconID[] iconIDs = (ClanIconID[])Enum.GetValues (typeof(ClanIconID));
 
-		for (int i = 1; i<equipments.Length; i++) {
+		for (int i = 1; i<iconIDs.Length; i++) {
 			GameObject item = UnityEngine.Object.Instantiate (listItemPrefab) as GameObject;
 			item.transform.SetParent (scrollListContent, false);
 			//make sure it's not weird by keeping Z to 0
@@ -45,7 +45,7 @@ public class ClanChooseIconPanelScript:PanelScript
 			item.transform.localPosition = pos;
 
 			//define data for item
-			ClanIconID ID = (ClanIconID)equipments[i];
+			ClanIconID ID = (ClanIconID)iconIDs[i];
 
 			//add data to the list item script on the object
 			ClanChooseIconListItem newListScript = item.GetComponent<ClanChooseIconListItem> ();
