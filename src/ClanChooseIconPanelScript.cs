@@ -45,7 +45,7 @@ public class ClanChooseIconPanelScript:PanelScript
 			item.transform.localPosition = pos;
 
 			//define data for item
-			ClanIconID ID = (ClanIconID)iconIDs[i];
+			ClanIconID ID = iconIDs[i];
 
 			//add data to the list item script on the object
 			ClanChooseIconListItem newListScript = item.GetComponent<ClanChooseIconListItem> ();
