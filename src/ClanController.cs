@@ -268,11 +268,11 @@ public class ClanController : Singleton<ClanController>
 		}
 		ServerAPI.ClanEquipmentList ((response) => {
 			if (response.IsSuccess) {
-				List<ServerResponse> clans = response.GetServerResponseList ("players");
+				List<ServerResponse> players = response.GetServerResponseList ("players");
 				
-				foreach (ServerResponse clan in clans) {
-					string playerCode = clan.GetString ("player_code", string.Empty);
-					List<ServerResponse> clanEquipment = clan.GetServerResponseList ("equipment");
+				foreach (ServerResponse player in players) {
+					string playerCode = player.GetString ("player_code", string.Empty);
+					List<ServerResponse> clanEquipment = player.GetServerResponseList ("equipment");
 					
 					foreach (ServerResponse equipment in clanEquipment) {
 						EquipmentCategory category = EquipmentCategory.None;
