@@ -239,8 +239,7 @@ public class ClanController : Singleton<ClanController>
 			List<ServerResponse> members = response.GetServerResponseList("members");
 			if (members != null) {
 				for (int i = 0; i < members.Count; i++) {
-					ServerResponse response2 = members [i];
-					ClanMember member = new ClanMember (response2);
+					ClanMember member = new ClanMember (members [i]);
 					returnMembers.Add (member.playerID, member);
 				}
 			}
