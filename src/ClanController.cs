@@ -519,7 +519,7 @@ public class ClanController : Singleton<ClanController>
 			// is skipped when the role would go past it. A playerID that is not cached throws
 			// here, after the server already succeeded.
 			ClanRole newRole = (ClanRole)((int)Singleton<ClanModel>.instance.myClan.clanMembers[playerID].clanRole + 1);
-			if ((int)newRole <= 3) {
+			if ((int)newRole <= (int)ClanRole.Leader) {
 
 				Singleton<ClanModel>.instance.UpdateMyClanMemberRole(Singleton<ClanModel>.instance.myClan.clanMembers[playerID], newRole);
 
@@ -637,7 +637,7 @@ public class ClanController : Singleton<ClanController>
 		// Only the refresh flag and the current description, locality and privacy matter here. The stage
 		// requirement of 0 and icon of 1 are passed as given, and the cached clan is not updated
 		// with them.
-		ServerAPI.ClanConfigure (Singleton<ClanModel>.instance.myClan.description, 0, !Singleton<ClanModel>.instance.myClan.isGlobalClan, Singleton<ClanModel>.instance.myClan.isPrivateClan, true, 1, (response) => completionCallback(ClanRefreshCode_Callback(response)));
+		ServerAPI.ClanConfigure (Singleton<ClanModel>.instance.myClan.description, 0, !Singleton<ClanModel>.instance.myClan.isGlobalClan, Singleton<ClanModel>.instance.myClan.isPrivateClan, true, (int)ClanIconID.ClanIcon1, (response) => completionCallback(ClanRefreshCode_Callback(response)));
 	}
 
 	string ClanRefreshCode_Callback(ServerResponse response)
