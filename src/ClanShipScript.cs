@@ -138,14 +138,14 @@ public class ClanShipScript : MonoBehaviour {
 	private void SpawnCrate(bool fromClan, string userName)
 	{
 		// Spawn x is within ±1 and z near -15 with ±0.5 jitter so stacked crates do not z-fight.
-		CrateButtonScript ntm = ((GameObject)Instantiate(cratePrefab, new Vector3(Random.Range(-1f, 1f), 
+		CrateButtonScript crateButton = ((GameObject)Instantiate(cratePrefab, new Vector3(Random.Range(-1f, 1f), 
 			0f, -15 + Random.Range(-.5f, .5f)), Quaternion.identity)).GetComponent<CrateButtonScript>();
-		ntm.cannon = cannon.gameObject;
+		crateButton.cannon = cannon.gameObject;
 		StartCoroutine("Recoil");
 		// LaunchCrate needs cannon set first, since its smoke is placed from the cannon's
 		// position.
-		ntm.LaunchCrate();
-		ntm.Init(fromClan, userName);
+		crateButton.LaunchCrate();
+		crateButton.Init(fromClan, userName);
 	}
 
 	private struct Crate
@@ -308,23 +308,23 @@ public class ClanShipScript : MonoBehaviour {
 	{
 		StartCoroutine("Recoil");
 		Singleton<AudioController>.instance.PlaySound(SoundEnum.MagicLaunch, AudioGroupEnum.SoundEffects, 1f);
-		HelperProjectile ntm = null;
+		HelperProjectile projectile = null;
 		Vector3 projStartPos = new Vector3(shipProjectile.transform.position.x, shipProjectile.transform.position.y, 3f);
 		// Reuses pooled projectiles; DoAttack receives the queue so the projectile can return
 		// itself.
 		if(allProjectiles.Count > 0)
-			ntm = allProjectiles.Dequeue();
+			projectile = allProjectiles.Dequeue();
 		else {
 			GameObject proj = Instantiate(shipProjectile.gameObject, projStartPos, shipProjectile.transform.rotation) as GameObject;
-			ntm = proj.GetComponent<HelperProjectile>();
+			projectile = proj.GetComponent<HelperProjectile>();
 			proj.transform.SetParent(Singleton<HelperController>.instance.projectileParent);
 		}
-		if(ntm != null)
+		if(projectile != null)
 		{
-			ntm.initialTransform = shipProjectile.transform;
-			ntm.transform.position = new Vector3(shipProjectile.transform.position.x, shipProjectile.transform.position.y, 3f);
-			ntm.gameObject.SetActive(true);
-			ntm.DoAttack(iDamage, allProjectiles);
+			projectile.initialTransform = shipProjectile.transform;
+			projectile.transform.position = new Vector3(shipProjectile.transform.position.x, shipProjectile.transform.position.y, 3f);
+			projectile.gameObject.SetActive(true);
+			projectile.DoAttack(iDamage, allProjectiles);
 		}
 	}
 
