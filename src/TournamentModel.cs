@@ -172,7 +172,7 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 			tournamentStatus = TournamentStatus.Active;
 			// Every refresh while Active also pushes the current stage. UpdateProgress sends
 			// nothing when the stage is not above what was already reported.
-			TournamentModel.instance.UpdateProgress((int)(StageLogicController.instance).currentStage);    	// Report latest stage in background
+			TournamentModel.instance.UpdateProgress(StageLogicController.instance.currentStage);    	// Report latest stage in background
 			// This wakes up at the end time and moves the status to Ended.
 			Invoke("RefreshTournamentStatus", (float)(currentTournament.endTime - currentUTCTime).TotalSeconds - 0.05f);
 		}
@@ -277,7 +277,7 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 		// The blocker carries a 30 s value, and both outcomes of the callback remove it by its id.
 		int blockerID = ScreenBlocker.Add(30.0f);
 
-		ServerAPI.TournamentJoin((int)StageLogicController.instance.currentStage, delegate (ServerResponse response) {
+		ServerAPI.TournamentJoin(StageLogicController.instance.currentStage, delegate (ServerResponse response) {
 			ScreenBlocker.Remove(blockerID);
 			if (response.IsSuccess)
 			{
