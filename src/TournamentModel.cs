@@ -532,14 +532,14 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 						EquipmentInfo einfo = EquipmentModel.instance.GetEquipmentInfo(typeID);
 						// If the equipment info is unknown, the item is shown as Rare (2).
 						// Rarities other than 2 and 3 get no rarity label line.
-						int rarity = (einfo != null) ? einfo.rarity : 2;			// 2=Rare
+						int rarity = (einfo != null) ? einfo.rarity : EquipmentRarity.RARE;			// 2=Rare
 						
 						string equipmentStirng = string.Empty;
-						if(rarity == 2)			// Rare
+						if(rarity == EquipmentRarity.RARE)			// Rare
 						{
 							equipmentStirng = ("<#5F8EED>" + LocalizationModel.GetLocalizedString("RARE").Format(string.Empty) + "</color>").Format();
 						}
-						else if(rarity == 3)	// Legendary
+						else if(rarity == EquipmentRarity.EPIC)	// Legendary
 						{
 							equipmentStirng = ("<#F9D224>" + LocalizationModel.GetLocalizedString("LEGENDARY").Format(string.Empty) + "</color>").Format();
 						}
