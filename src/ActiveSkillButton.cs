@@ -232,9 +232,9 @@ public class ActiveSkillButton : MonoBehaviour
 		// button that is running.
 		if (this.buttonStatus == SkillStatus.Ready)
 		{
-			bool flag = Singleton<PlayerModel>.instance.CheckEnoughMana(Singleton<ActiveSkillModel>.instance.GetCurrentManaCost(this.activeSkillID));
-			circSkillFiller.SetIsUsable(flag);
-			button.enabled = flag;
+			bool hasEnoughMana = Singleton<PlayerModel>.instance.CheckEnoughMana(Singleton<ActiveSkillModel>.instance.GetCurrentManaCost(this.activeSkillID));
+			circSkillFiller.SetIsUsable(hasEnoughMana);
+			button.enabled = hasEnoughMana;
 			manaText.gameObject.SetActive(true);
 		}
 	}
