@@ -169,8 +169,7 @@ public class ActiveSkillListItemScript : MonoBehaviour
 		}
 		else
         {
-            ActiveSkillID id = this.id;
-            switch (id)
+            switch (this.id)
             {
                 case ActiveSkillID.CritBoost:
                 {
