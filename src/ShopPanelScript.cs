@@ -356,8 +356,7 @@ public class ShopPanelScript : PanelScript
     private IEnumerator TypeText(string message)
 	{
 		shopKeeperDialogueText.text = string.Empty;
-		char[] array = message.ToCharArray();
-		foreach (char letter in array)
+		foreach (char letter in message.ToCharArray())
 		{
 			shopKeeperDialogueText.text += letter;
 			// Types 0.025 s per character, so a 40-character line takes 1 s.
