@@ -75,7 +75,7 @@ public class DroppedItemQueue : MonoBehaviour
 	{
 		if (!prefabs.ContainsKey(type))
 			prefabs[type] = Resources.Load<GameObject>("Prefabs/DroppedItems/" + type);
-		GameObject go = (GameObject)Instantiate(prefabs[type]);
+		GameObject go = Instantiate(prefabs[type]);
 		go.transform.SetParent(transform, false);
 		return go.GetComponent<DroppedItem>();
 	}

@@ -13,7 +13,7 @@ public class MonsterModel : Singleton<MonsterModel>
 	/// </summary>
 	public double GetMonsterCurrentGold()
 	{
-		int stage = Math.Max(1, (int)StageLogicController.instance.currentStage);
+		int stage = Math.Max(1, StageLogicController.instance.currentStage);
 		return Math.Ceiling(monsterGoldBase * Math.Pow(monsterGoldGrowth, stage - 1));
 	}
 }

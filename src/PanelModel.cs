@@ -17,7 +17,7 @@ public class PanelModel : Singleton<PanelModel>
 			GHDebug.LogError("No panel prefab " + prefabName);
 			return null;
 		}
-		GameObject panel = (GameObject)Instantiate(prefab, Singleton<HUD>.instance.transform);
+		GameObject panel = Instantiate(prefab, Singleton<HUD>.instance.transform);
 		panel.name = prefabName;
 		return panel.GetComponent<T>();
 	}
