@@ -170,8 +170,7 @@ public class PanelModel : Singleton<PanelModel>
 
 	public PanelScript CreateMemberInfoPanel(ClanMember member)
 	{
-		PanelScript panel = CreateClanPlainPanel(member.playerName);
-		return panel;
+		return CreateClanPlainPanel(member.playerName);
 	}
 
 	PanelScript CreateClanPlainPanel(string title)
