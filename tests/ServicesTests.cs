@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Group SERVICES: strings, screen blocker, clock, payer status (issue 3), the small self-running
-/// components (issue 4), the options panel, social perks and artifact discovery (issue 13).
+/// Strings, screen blocker, clock, payer status, the small self-running components, the options panel,
+/// social perks and artifact discovery.
 /// </summary>
 public class ServicesTests
 {
@@ -25,7 +25,7 @@ public class ServicesTests
 		return TestScene.Find(name).GetComponent<TMPro.TextMeshPro>().text;
 	}
 
-	// ---- issue 3 ----
+	// ---- Strings, screen blocker, number checks and clock ----
 
 	[Fact]
 	public void StringsComeFromTheLanguageFileAndUnknownKeysComeBackAsTheKey()
@@ -75,7 +75,7 @@ public class ServicesTests
 		Assert.True(failed);
 	}
 
-	// ---- issue 4 ----
+	// ---- The small self-running components ----
 
 	[Fact]
 	public void AutoRotateTurnsByItsRatePerSecond()
@@ -232,7 +232,7 @@ public class ServicesTests
 		Assert.Equal(0.5f, mat.GetFloat("_SizeY"));
 	}
 
-	// ---- issue 13 ----
+	// ---- Options panel, social perks and artifact discovery ----
 
 	[Fact]
 	public void SoundButtonStepsThroughTheLevelsAndTheOptionsAreSaved()
