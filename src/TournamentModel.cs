@@ -651,8 +651,8 @@ public class TournamentModel : Singleton<TournamentModel>, ISavable<ISavableGlob
 				if(perkVal > 0)
 				{
 					PerkModel.instance.AddPerkCredit(PerkID.DoubleDamage, perkVal);
-					string string_icon = perkVal + " " + LocalizationModel.GetLocalizedString("PERK_TITLE_DoubleDamage"); 
-					rewardsList.Add(new RewardAnimationInfo(RewardAnimationType.Perk, string_icon, "DoubleDamage"));
+					string string_doubleDamage = perkVal + " " + LocalizationModel.GetLocalizedString("PERK_TITLE_DoubleDamage"); 
+					rewardsList.Add(new RewardAnimationInfo(RewardAnimationType.Perk, string_doubleDamage, "DoubleDamage"));
 				}
 
 			}
