@@ -156,7 +156,6 @@ public class FairyScript : MonoBehaviour
         {
             fairyState = FairyState.FlyingAway;
             GHTool.StopAnimation(gameObject, false);
-            float flyAwayDuration = 8.0f;
 
             fairyLWFSprite.PlayAnimation(isFat ? FairyAnimations.Exit_Big : FairyAnimations.Exit, LWFAnimationClipType.PlayOnce, 0, null, () =>
             {
@@ -225,7 +224,6 @@ public class FairyScript : MonoBehaviour
 
             if (isFat)
             {
-                GROUND_POS.y = GROUND_POS.y;
                 CHEST_FALL_ANIM = ChestAnimations.SpecialFall;
                 OPEN_CHEST_ANIM = ChestAnimations.SpecialOpen;
             }

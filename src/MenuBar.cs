@@ -265,7 +265,6 @@ public class MenuBar : Singleton<MenuBar>
 			Vector3 startButtonPos = tabButtonSprites[0].transform.position;
 			startButtonPos.x = -totalWidthSpace/2F;
 
-			normalButtonSize.x = normalButtonSize.x;
 			for(int i = 0; i < tabButtonSprites.Length; i++)
 			{
 				Vector2 targetButtonSizeOrNormal = i == targetIndex ? targetButtonSize : normalButtonSize;

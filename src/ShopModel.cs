@@ -74,7 +74,6 @@ public class ShopModel : Singleton<ShopModel>
 				{
 					var shopItemType = ShopItem.Egg;
 					var petId = PetID.None;
-					var helperID = HelperID.None;
 
 					string itemID = list.GetValueOrDefault<string>("item:" + i, string.Empty);
 					string itemName = string.Empty;
